@@ -1,0 +1,23 @@
+using System.Runtime.Serialization;
+namespace IxtaVan.Core_BL
+{
+    [DataContract]
+    public class ConfiguratorResource
+    {
+        /// <summary>
+        /// Stores all four values as given; none is checked for null or empty.
+        /// </summary>
+        public ConfiguratorResource(string name, string source, string sepcialfolder, string destination)
+        {
+            this.name = name;
+            this.source = source;
+            this.sepcialfolder = sepcialfolder;
+            this.destination = destination;
+        }
+
+        public string name;
+        public string source;
+        public string sepcialfolder;
+        public string destination;
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace IxtaVan
+{
+    /// <summary>
+    /// Accepts only the type name "CreateEntry" and throws for any other name. For that name it
+    /// returns null from BindToType.
+    /// </summary>
+    public class CreateEntrySerializationBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            if (typeName == "CreateEntry")
+            {
+                return null;
+            }
+
+            throw new ArgumentException("Unexpected type", "typeName");
+        }
+
+    }
+
+
+    
+}
