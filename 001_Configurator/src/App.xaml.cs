@@ -313,7 +313,8 @@ namespace Configurator
                 URIString.Append("/");
                 URIString.Append("Configurator");
                 URIString.Append(";component/");
-                URIString.Append(baseRDPath);
+                // The Constants paths begin with "/", which must not double the separator.
+                URIString.Append(baseRDPath.TrimStart('/'));
                 // e.g. "/Configurator;component/Themes/Dark.xaml".
                 Uri Uri = new Uri(URIString.ToString(), UriKind.RelativeOrAbsolute);
                 if (!IsApplicationContainsResource(Uri))

@@ -94,22 +94,27 @@ namespace IxtaVan
 
         /// <summary>Holding the ID Guid of the product
         /// </summary>
+        [DataMember]
         private string m_InstalledProductGuid;
 
         /// <summary>Holding the Version of the product
         /// </summary>
+        [DataMember]
         private string m_InstalledProductVersion;
 
         /// <summary>Holding the name of the product
         /// </summary>
+        [DataMember]
         private string m_InstalledProductName;
 
         /// <summary>Holding the upgrading product code of the product
         /// </summary>
+        [DataMember]
         private string m_UpgradingProductCode;
 
         /// <summary>Installed LCID
         /// </summary>
+        [DataMember]
         private string m_InstalledLanguage;
 
         #endregion
@@ -117,6 +122,7 @@ namespace IxtaVan
 
         /// <summary>Hold a List of the features installed.
         /// </summary>
+        [DataMember]
         private List<string> InstalledFeatures = new List<string>();
 
         #region Constructors (1)

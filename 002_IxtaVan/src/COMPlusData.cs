@@ -628,6 +628,7 @@ namespace IxtaVan
         }
 
 
+        [DataMember]
         private Hashtable FeatureList = new Hashtable();
 
     }

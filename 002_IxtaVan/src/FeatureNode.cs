@@ -125,11 +125,11 @@ namespace IxtaVan
         }
 
         /// <summary>
-        /// All eight bits of the byte are already used. Adding another flag means widening the
-        /// underlying type first.
+        /// Widened from byte for fsFutureConfigFeature, a config feature kept for later
+        /// (BeforeModify leaves it out of Install.FeatureList).
         /// </summary>
         [FlagsAttribute]
-        public enum FeatureStates : byte
+        public enum FeatureStates : ushort
         {
             None = 0,
             MsiRequiredForInstall = 1,
@@ -139,7 +139,8 @@ namespace IxtaVan
             DisallowedPrereq = 16,
             RequiredByAnotherFeature = 32,
             HiddenInUI = 64,
-            DisallowToUncheck = 128
+            DisallowToUncheck = 128,
+            fsFutureConfigFeature = 256
         }
         #endregion
 
@@ -401,6 +402,15 @@ namespace IxtaVan
             IsIndependentComponent = _isIndependentComponent;
             UseSiblingPath = _useSiblingPath;
 
+        }
+
+        /// <summary>
+        /// The earlier form of the constructor, without the sibling-path and independent-component
+        /// arguments (sibling path on, not independent).
+        /// </summary>
+        public FeatureNode(string _name, string _parent, string _prereq, string _msiguid, string _description, string _configparent, bool _ismultipleinstall, bool _isoverridemultipleinstall, string _customlocaldirectory)
+            : this(_name, _parent, _prereq, _msiguid, _description, _configparent, _ismultipleinstall, _isoverridemultipleinstall, true, _customlocaldirectory)
+        {
         }
         #endregion
         #region Public Properties

@@ -110,7 +110,7 @@ namespace IxtaVan
             // The base name must match the embedded resource name in this assembly, or lookups
             // throw MissingManifestResourceException. Strings resolve for the current UI culture,
             // with fallback to the neutral resources.
-            rm = new ResourceManager("NGFormLoader.FormLoaderStringMessages", Assembly.GetExecutingAssembly());
+            rm = new ResourceManager("IxtaVan.FormLoaderStringMessages", Assembly.GetExecutingAssembly());
         }
 
         public string GetLocalizedTextFor(string keyname)

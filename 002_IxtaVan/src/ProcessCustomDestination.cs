@@ -96,7 +96,7 @@ namespace IxtaVan
                 {
                     Trace.WriteLine("Feature " + fn.FeatureName + " having IsMultipleInstall to true", TraceEventType.Information.ToString());
                     Trace.WriteLine("Feature " + fn.FeatureName + " has state " + fn.SelectedState.ToString(), TraceEventType.Information.ToString());
-                    if (fn.SelectedState == FeatureNode.SelectedStates.CheckedForInstall || fn.SelectedState == FeatureNode.SelectedStates.NotChanged)
+                    if (fn.SelectedState == FeatureNode.SelectedStates.CheckedForInstall || fn.SelectedState == FeatureNode.SelectedStates.InstalledPreviously)
                     {
                         if (!fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI)) //Added as part of 34948.42.1-MultiMediaplayer
                         {
@@ -402,7 +402,7 @@ namespace IxtaVan
                             //34947.18.0
                             if (fChildNode.IsOverrideMultipleInstall) //Process for selected and not changed)
                             {
-                                if (fChildNode.SelectedState == FeatureNode.SelectedStates.CheckedForInstall || fChildNode.SelectedState == FeatureNode.SelectedStates.NotChanged)
+                                if (fChildNode.SelectedState == FeatureNode.SelectedStates.CheckedForInstall || fChildNode.SelectedState == FeatureNode.SelectedStates.InstalledPreviously)
                                 {
                                     if (!fChildNode.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI)) //Added as part of 34947.18.0-MultiMediaplayer
                                     {

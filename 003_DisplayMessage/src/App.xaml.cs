@@ -209,10 +209,6 @@ namespace DisplayMessage
             {
                 displayMsg = Message;
             }
-            else
-            {
-                displayMsg = Message;
-            }
 
             return (DisplayMessageBox.Show(displayMsg, windowTitle, buttms, img));
         }

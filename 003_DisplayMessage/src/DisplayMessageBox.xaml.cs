@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using IxtaVan;
 
 using HorizontalAlignment_Base = System.Windows.HorizontalAlignment;
 using MessageBoxButton_Base = System.Windows.MessageBoxButton;

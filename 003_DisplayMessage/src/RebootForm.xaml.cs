@@ -80,7 +80,7 @@ namespace DisplayMessage
         {
             SetLocalizationFromResourceFile();
             //Bring the window to front
-            DisplayMessage.Resources.WindowBehavior.SetForegroundWindow((IntPtr)Process.GetCurrentProcess().Id);
+            DisplayMessage.Resources.WindowBehavior.SetForegroundWindow(new System.Windows.Interop.WindowInteropHelper(this).Handle);
             WindowState = WindowState.Normal;
             Activate();
             Focus();

@@ -114,7 +114,15 @@ namespace LanguageSelector
             get;
             set;
         }
-        private void Application_Exit(object sender, ExitEventArgs e)  { }
+        private void Application_Exit(object sender, ExitEventArgs e)
+        {
+            // Only the error paths set Exit_Code; otherwise the code given to Shutdown (the chosen
+            // LCID) stays.
+            if (Exit_Code != 0)
+            {
+                e.ApplicationExitCode = Exit_Code;
+            }
+        }
 
         /// <summary>
         /// Application start event

@@ -36,8 +36,8 @@ namespace IxtaVan
                 }
                 switch ((int)m_state[StateConstants.INSTALLACTION])
                 {
-                    case (int)StateConstants.installAction.iaInstall:
-                    case (int)StateConstants.installAction.iaUpgrade:
+                    case (int)StateConstants.InstallActions.DoingInstall:
+                    case (int)StateConstants.InstallActions.DoingUpgrade:
                 
                         SilentInstall = (bool)m_state[StateConstants.SILENTINSTALL];
                         // SILENTINSTALLNOREBOOT is optional and stays false when absent.

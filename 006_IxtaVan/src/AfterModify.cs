@@ -26,7 +26,7 @@ namespace IxtaVan
                 props = properties;
                 // Non-modify actions mark the form skipped and return before SilentInstall is
                 // read.
-                if ((int)props[StateConstants.INSTALLACTION] != (int)StateConstants.installAction.iaModify)
+                if ((int)props[StateConstants.INSTALLACTION] != (int)StateConstants.InstallActions.DoingModify)
                 {
                     props[StateConstants.SKIPTHISFORM] = 1;
                     return;
@@ -91,7 +91,7 @@ namespace IxtaVan
             if (FeatureNodesAdded.Count > 0)
             {
                 Trace.WriteLine("After Modify looking for install events after feature addition", TraceEventType.Information.ToString());
-                InstallEvents addiev = new InstallEvents(props, InstallEvents.InstallEventType.Add, InstallEvents.InstallEventTime.After);
+                InstallEvents addiev = new InstallEvents(props, InstallEvents.InstallEventType.EventFeatureAdd, InstallEvents.InstallEventTime.AfterEvent);
 
                 List<MsiProgramToRun> programs = addiev.CreateProgramList();
                 if (programs != null)
@@ -202,7 +202,7 @@ namespace IxtaVan
 
                 Trace.WriteLine("After Modify Looking for install events after feature removal", TraceEventType.Information.ToString());
 
-                InstallEvents remiev = new InstallEvents(props, InstallEvents.InstallEventType.Remove, InstallEvents.InstallEventTime.After);
+                InstallEvents remiev = new InstallEvents(props, InstallEvents.InstallEventType.EventFeatureRemove, InstallEvents.InstallEventTime.AfterEvent);
                 List<MsiProgramToRun> programs = remiev.CreateProgramList();
                 if (programs != null)
                 {

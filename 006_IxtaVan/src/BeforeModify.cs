@@ -22,7 +22,7 @@ namespace IxtaVan
         public BeforeModify(Hashtable _props)
         {
             props = _props;
-            if ((int)props[StateConstants.INSTALLACTION] != (int)StateConstants.installAction.iaModify)
+            if ((int)props[StateConstants.INSTALLACTION] != (int)StateConstants.InstallActions.DoingModify)
             {
                 // Non-modify actions skip the form before SilentInstall is read.
                 props[StateConstants.SKIPTHISFORM] = 1; ;
@@ -41,7 +41,7 @@ namespace IxtaVan
             {
                 // Only features not yet selected, with an MSI product GUID and not marked as a
                 // future config feature, are listed as Parent:FeatureName.
-                if (Fn.SelectedState == FeatureNode.SelectedStates.ssFutureNoFeatureSelected || Fn.SelectedState == FeatureNode.SelectedStates.ssNoFeatureSelected)
+                if (Fn.SelectedState == FeatureNode.SelectedStates.NotCheckedForInstall)
                 {
                     if (!Fn.ContainsFeatureState(FeatureNode.FeatureStates.fsFutureConfigFeature) && Fn.MSIProdGuid != null)
                     {
@@ -86,7 +86,7 @@ namespace IxtaVan
                     Trace.WriteLine("Before Modify Looking for install events before feature removal", TraceEventType.Information.ToString());
 
                     // Create the remove event programs                
-                    InstallEvents remiev = new InstallEvents(props, InstallEvents.InstallEventType.Remove, InstallEvents.InstallEventTime.Before);
+                    InstallEvents remiev = new InstallEvents(props, InstallEvents.InstallEventType.EventFeatureRemove, InstallEvents.InstallEventTime.BeforeEvent);
                     List<MsiProgramToRun> programs = remiev.CreateProgramList();
                     GenericWaitDialog gwd = new GenericWaitDialog(props);
                     if (programs != null)
@@ -147,7 +147,7 @@ namespace IxtaVan
                     Trace.WriteLine("Before Modify looking for install events before feature addition", TraceEventType.Information.ToString());
 
                     // Create the add event programs                
-                    InstallEvents addiev = new InstallEvents(props, InstallEvents.InstallEventType.Add, InstallEvents.InstallEventTime.Before);
+                    InstallEvents addiev = new InstallEvents(props, InstallEvents.InstallEventType.EventFeatureAdd, InstallEvents.InstallEventTime.BeforeEvent);
                     List<MsiProgramToRun> programs = addiev.CreateProgramList();
                     if (programs != null)
                     {

@@ -130,7 +130,7 @@ namespace IxtaVan
                 MyState[StateConstants.FEATURESREMOVEDPERMSI] = featuresRemovedForMsi;
             }
 
-            InstallEvents events = new InstallEvents(MyState, InstallEvents.InstallEventType.Uninstall, InstallEvents.InstallEventTime.Before);
+            InstallEvents events = new InstallEvents(MyState, InstallEvents.InstallEventType.EventUninstall, InstallEvents.InstallEventTime.BeforeEvent);
 
             List<MsiProgramToRun> listprogram = events.CreateProgramList();
             string programToRun;

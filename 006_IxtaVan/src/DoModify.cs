@@ -28,7 +28,7 @@ namespace IxtaVan
             props = _state;
             // The unboxing cast throws if INSTALLACTION is missing or not a boxed int, so the
             // wizard must set it before this step is built.
-            if ((int)props[StateConstants.INSTALLACTION] != (int)InstallActionState.Modify)
+            if ((int)props[StateConstants.INSTALLACTION] != (int)StateConstants.InstallActions.DoingModify)
             {
                 // Any action other than Modify marks this form to be skipped; nothing here clears
                 // the flag again.

@@ -265,6 +265,15 @@ namespace IxtaVan
             return (fiu.DialogResultValue);
         }
 
+        /// <summary>
+        /// Shows an installer message; true when the user pressed Cancel. Kept out of
+        /// UIHandlerRecord so the handler itself uses no WPF type.
+        /// </summary>
+        private static bool ShowMessageCancelled(string msg, string caption, DisplayMessageBoxButton buttons, DisplayMessageBoxImage image)
+        {
+            return DisplayMessageBox.Show(msg, caption, buttons, image) == MessageBoxResult.Cancel;
+        }
+
         #endregion Private Functions
 
         #region Callback Functions
@@ -444,9 +453,7 @@ namespace IxtaVan
                             if (!SilentInstall)
                             {
                                 // OK lets the install continue and Cancel aborts it.
-                                MessageBoxResult rMsgBox = DisplayMessageBox.Show(msg, lss.GetLocalizedTextFor("TextError"), DisplayMessageBoxButton.OKCancel, DisplayMessageBoxImage.Warning);
-
-                                if (rMsgBox == MessageBoxResult.Cancel)
+                                if (ShowMessageCancelled(msg, lss.GetLocalizedTextFor("TextError"), DisplayMessageBoxButton.OKCancel, DisplayMessageBoxImage.Warning))
                                 {
                                     retval = (int)MSI.ErrorResult.IDABORT;
                                 }
@@ -502,7 +509,7 @@ namespace IxtaVan
                             if (rec != null) msg = rec.FormatRecord(rec);
                             System.Diagnostics.Trace.WriteLine(msg, TraceEventType.Error.ToString());
 
-                            if (!SilentInstall) DisplayMessageBox.Show(msg, lss.LocalizedFormTitle, DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Error);
+                            if (!SilentInstall) ShowMessageCancelled(msg, lss.LocalizedFormTitle, DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Error);
                             // Out of disk space always aborts, in silent and interactive runs
                             // alike.
                             retval = (int)MSI.ErrorResult.IDABORT;

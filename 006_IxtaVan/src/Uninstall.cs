@@ -40,8 +40,8 @@ namespace IxtaVan
         [System.Security.SecuritySafeCritical]
         public bool? ObjectCall()
         {
-            // No progress object is passed on this path, unlike StartUninstall.
-            NextGen.ForProgress sendDp = null;
+            // This step has no window, so its progress object reports to no worker.
+            NextGen.ForProgress sendDp = new NextGen.ForProgress(null, 1);
 
             List<string> msiGuids = this.MyState[StateConstants.LISTMSIPRODUCTGUIDS] as List<string>;
             CollectFeatureData collectFeatureData = this.MyState[StateConstants.FEATUREDATACOLLECTOR] as CollectFeatureData;

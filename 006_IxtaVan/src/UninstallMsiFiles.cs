@@ -576,7 +576,7 @@ namespace IxtaVan
                     {
                         FeatureNode targetNode = featureCollection[featureId];  ////targetNode for auxiliary Msi
                         // Only auxiliary packages whose feature the user selected are added.
-                        if (targetNode != null && targetNode.ContainsFeatureState(FeatureNode.FeatureStates.feature_was_selected_by_user))
+                        if (targetNode != null && targetNode.ContainsFeatureState(FeatureNode.FeatureStates.UserRequiredForInstall))
                         {
                             MsiCollection msis = this.somedata[StateConstants.LISTMSIS] as MsiCollection;
                             MsiForInstall msi = msis.GetFirstMsi();

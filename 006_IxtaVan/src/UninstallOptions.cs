@@ -39,7 +39,7 @@ namespace IxtaVan
         public void LoadUninstallProgramtoRun(string program, string xmlFileLocation)
         {
             // Both overloads differ only in where the uninstall program list is read from.
-            InstallEvents ie = new InstallEvents(this.MyState, InstallEvents.InstallEventType.loadattributes, InstallEvents.InstallEventTime.installtime);
+            InstallEvents ie = new InstallEvents(this.MyState, InstallEvents.InstallEventType.None, InstallEvents.InstallEventTime.None);
             List<MsiProgramToRun> plist = ie.CreateUninstallProgramList(xmlFileLocation);
 
             if (plist != null)
@@ -69,7 +69,7 @@ namespace IxtaVan
         /// <param name="program">The program to be replayed</param>
         public void LoadUninstallProgramtoRun(string program)
         {
-            InstallEvents ie = new InstallEvents(this.MyState, InstallEvents.InstallEventType.loadattributes, InstallEvents.InstallEventTime.installtime);
+            InstallEvents ie = new InstallEvents(this.MyState, InstallEvents.InstallEventType.None, InstallEvents.InstallEventTime.None);
             List<MsiProgramToRun> plist = ie.CreateUninstallProgramList();
             if (plist != null)
             {

@@ -83,7 +83,7 @@ namespace LoggerConfiguration
                         // result is still false.
                         if (!silentInstall)
                         {
-                            DisplayMessageBox.Show(localizedString, Title, DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Error);
+                            ShowUninstallStoppedMessage(localizedString);
                         }
                         else
                         {
@@ -109,6 +109,15 @@ namespace LoggerConfiguration
             return result;
         }
 
+
+        /// <summary>
+        /// Shows the reason as an error box. The WPF message box is touched only here, so the
+        /// check above also runs where WPF cannot load.
+        /// </summary>
+        private void ShowUninstallStoppedMessage(string text)
+        {
+            DisplayMessageBox.Show(text, Title, DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Error);
+        }
 
         /// <summary>
         /// Get localization value from resource file based on language selected(en-us, fr-fr...etc)

@@ -25,7 +25,10 @@ namespace LoggerConfiguration
         /// </summary>
         string defaultport = "57727";
         INetFwPolicy2 firewallPolicy;
-        GenericWaitDialog gw = null;
+        /// <summary>
+        /// Hides the wait dialog; set only in interactive runs.
+        /// </summary>
+        Action hideWaitDialog = null;
         string LOGGERREGKEY = @"SOFTWARE\ElleLix\Framework\Logger";
         string GRPCPORT = "gRPCPort";
         string LOGGERPATH = "InstallPath";
@@ -51,21 +54,16 @@ namespace LoggerConfiguration
                         silentInstall = (bool)props[StateConstants.SILENTINSTALL];
                     }
 
-                    // The wait dialog exists only in interactive runs; later uses of gw sit behind
+                    // The wait dialog exists only in interactive runs; the later hide sits behind
                     // the same silentInstall check.
                     if (!silentInstall)
                     {
-                        gw = new GenericWaitDialog(props);
-                        gw.Show();
-                        // An empty delegate at Background priority waits for pending
-                        // higher-priority work, letting the dialog render before the firewall
-                        // calls tie up the UI thread.
-                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate { }));
+                        hideWaitDialog = ShowWaitDialog();
                     }
 
                     try
                     {
-                        firewallPolicy = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
+                        firewallPolicy = new NetFwPolicy2();
                     }
                     catch (Exception ex)
                     {
@@ -125,7 +123,7 @@ namespace LoggerConfiguration
                     }
 
                     if (!silentInstall)
-                        gw.Hide();
+                        hideWaitDialog();
 
                 }
                 catch (Exception ex)
@@ -140,6 +138,21 @@ namespace LoggerConfiguration
 
             // Always true. Firewall failures are only traced and never stop the install.
             return true;
+        }
+
+        /// <summary>
+        /// Shows the wait dialog and returns the call that hides it. The WPF dialog is touched only
+        /// here, so the firewall work above also runs where WPF cannot load.
+        /// </summary>
+        Action ShowWaitDialog()
+        {
+            GenericWaitDialog gw = new GenericWaitDialog(props);
+            gw.Show();
+            // An empty delegate at Background priority waits for pending
+            // higher-priority work, letting the dialog render before the firewall
+            // calls tie up the UI thread.
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(delegate { }));
+            return gw.Hide;
         }
 
         /// <summary>
@@ -231,9 +244,7 @@ namespace LoggerConfiguration
 
                 if (!portExists)
                 {
-                    INetFwRule firewallRule = (INetFwRule)Activator.CreateInstance(
-                            Type.GetTypeFromProgID(
-                                "HNetCfg.FWRule"));
+                    INetFwRule firewallRule = new NetFwRule();
                     firewallRule.Enabled = true;
                     firewallRule.Protocol = 6;   //NET_FW_PROTOCOL_TCP  
                     firewallRule.LocalPorts = portNumber.ToString();
@@ -266,9 +277,7 @@ namespace LoggerConfiguration
         {
             try
             {
-                INetFwRule firewallRule = (INetFwRule)Activator.CreateInstance(
-                                Type.GetTypeFromProgID(
-                                    "HNetCfg.FWRule"));
+                INetFwRule firewallRule = new NetFwRule();
 
                 firewallRule.Action = NET_FW_ACTION_.NET_FW_ACTION_ALLOW;
                 firewallRule.Description = LOGGEREXE;

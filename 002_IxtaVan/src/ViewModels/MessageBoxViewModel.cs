@@ -35,7 +35,7 @@ namespace IxtaVan.ViewModels
         private ICommand _escapeCommand;
         private ICommand _closeCommand;
         private ICommand _cancelCommand;
-        private DisplayMessageWindow _view;
+        private Window _view;
         private ImageSource _messageImageSource;
         private ImageBrush _messageImage;
         private string _theme = string.Empty;
@@ -57,8 +57,8 @@ namespace IxtaVan.ViewModels
         /// Order matters. _theme must be set before SetImageSource, because the warning icon
         /// depends on it. _view is assigned last and is used only when a command runs.
         /// </summary>
-        public MessageBoxViewModel(DisplayMessageWindow view, String title, String message,
-            MessageBoxButton buttonOption, MessageBoxImage image, MessageBoxResult defaultResult,string theme)
+        public MessageBoxViewModel(Window view, String title, String message,
+            MessageBoxButton buttonOption, MessageBoxImage image, MessageBoxResult defaultResult,string theme = "")
         {
             this.Title = title;
             this.Message = message;

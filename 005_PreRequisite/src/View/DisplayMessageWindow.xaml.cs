@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using PreRequisite.ViewModel;
+using IxtaVan.ViewModels;
 
 namespace PreRequisite.View
 {

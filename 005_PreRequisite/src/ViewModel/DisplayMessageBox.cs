@@ -1,6 +1,7 @@
 using System.Windows;
 using System;
 using PreRequisite.View;
+using IxtaVan.ViewModels;
 
 namespace PreRequisite.ViewModel
 {

@@ -11,6 +11,7 @@ using PreRequisite.Common;
 using PreRequisite.ViewModel;
 using System.Globalization;
 using System.Diagnostics;
+using IxtaVan;
 
 namespace PreRequisite.ViewModel
 {
@@ -27,8 +28,12 @@ namespace PreRequisite.ViewModel
 
 		 private string m_sIniFileName = string.Empty;
 		 private string m_sSupportedMaxVersion = string.Empty;
-		 private string m_sPositiveMsg = string.Empty;
-		 private string m_sNegativeMsg = string.Empty;
+		 public string m_sPositiveMsg = string.Empty;
+		 public string m_sNegativeMsg = string.Empty;
+		 private bool m_bCheckOnlyNegativePrerequisites = false;
+		 private bool m_bIniInitializationFailed = false;
+		 private string m_sOwnerGuid = string.Empty;
+		 private string m_sCulture = Constants.DEFAULT_LANGUAGE;
 
 		 private List<PrerequisiteContainer> PrerequisiteContainerList = new List<PrerequisiteContainer>();
 
@@ -62,6 +67,29 @@ namespace PreRequisite.ViewModel
 			  }
 		 }
 
+
+		 /// <summary>
+		 /// Set by /negative: only the negative prerequisites decide the exit code, and the
+		 /// prerequisite dialog is not shown.
+		 /// </summary>
+		 public bool CheckOnlyNegativePrerequisites
+		 {
+			 get
+			 {
+				 return m_bCheckOnlyNegativePrerequisites;
+			 }
+		 }
+
+		 /// <summary>
+		 /// True once the section names or a section of the INI file could not be read.
+		 /// </summary>
+		 public bool IniInitializationFailed
+		 {
+			 get
+			 {
+				 return m_bIniInitializationFailed;
+			 }
+		 }
 
 		 public string Theme
 		 {
@@ -108,6 +136,7 @@ namespace PreRequisite.ViewModel
 							  {
 									localeStr = words[1];
 							  }
+							  m_sCulture = localeStr;
 							  ProcessCommandLineForLocalization(localeStr);
 						 }
 						 else if (cmdline.ToUpperInvariant().StartsWith(Constants.THEME, StringComparison.OrdinalIgnoreCase))
@@ -120,11 +149,38 @@ namespace PreRequisite.ViewModel
 							  Trace.WriteLine(sMsg);
 							  m_bSilentInstall = true;
 						 }
+						 else if (cmdline.StartsWith(Constants.ONLYNEGATIVEPREREQUISITES, StringComparison.OrdinalIgnoreCase))
+						 {
+							  Trace.WriteLine("Checking only the negative prerequisites");
+							  m_bCheckOnlyNegativePrerequisites = true;
+						 }
+						 else if (cmdline.StartsWith(Constants.OWNERGUID, StringComparison.OrdinalIgnoreCase) && words.Length > 1)
+						 {
+							  m_sOwnerGuid = words[1];
+						 }
 					}
 			  }
 
 			  UpdateIniFilePath();
 			  return true;
+		 }
+
+		 /// <summary>
+		 /// Returns the culture name of /localization=, or en-US when the switch or its value is
+		 /// missing. The name is not checked here; ProcessCommandArguments applies it later.
+		 /// </summary>
+		 public string ProcessAndReturnLocalization(String[] args)
+		 {
+			  string localeStr = Constants.DEFAULT_LANGUAGE;
+			  foreach (string cmdline in args)
+			  {
+					string[] words = cmdline.Split('=');
+					if (cmdline.StartsWith(Constants.LOCALIZATION, StringComparison.OrdinalIgnoreCase) && words.Length > 1 && !string.IsNullOrEmpty(words[1]))
+					{
+						 localeStr = words[1];
+					}
+			  }
+			  return localeStr;
 		 }
 
 		 /// <summary>
@@ -197,6 +253,7 @@ namespace PreRequisite.ViewModel
 			{
 				Marshal.FreeCoTaskMem(pDest);
 				Trace.WriteLine("GetPrivateProfileSectionNames() - failed");
+				m_bIniInitializationFailed = true;
 				return false;
 			}
 
@@ -387,6 +444,7 @@ namespace PreRequisite.ViewModel
 						 sText = PreRequisite.Properties.Resources.IDS_INIFILE_INIT_ERROR;
 						 sText = string.Format(sText, sSectionNameFromIni);
 						 PreRequisite.Common.Utils.ShowMessage(sText, PreRequisite.Properties.Resources.IDS_SETUPEXE, MessageBoxButton.OK, MessageBoxImage.Hand, m_bSilentInstall);
+						 m_bIniInitializationFailed = true;
 						 return false;
 					}
 
@@ -676,7 +734,7 @@ namespace PreRequisite.ViewModel
 					// failure code is set yet and some section asked for the dialog.
 					if (m_bRunStandaloneMode || (!m_bRunStandaloneMode && m_nAppReturnValue == 0 && m_bDisplayPreReqDailog))
 					{
-						 StaticPrerequisiteForm frm = new StaticPrerequisiteForm(PrerequisiteContainerList, m_bSilentInstall, m_bRunStandaloneMode);
+						 StaticPrerequisiteForm frm = new StaticPrerequisiteForm(PrerequisiteContainerList, m_bSilentInstall, m_bRunStandaloneMode, m_sOwnerGuid, m_sCulture, m_sIniFileName);
 
 						 if (m_bSilentInstall)
 						 {

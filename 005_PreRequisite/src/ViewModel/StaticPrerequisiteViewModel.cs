@@ -1,4 +1,4 @@
-using CheckPrereqIniFile;
+using static IxtaVan.CheckPrereqIniFile;
 using PreRequisite;
 using PreRequisite.Common;
 using PreRequisite.Model;
@@ -607,14 +607,14 @@ namespace PreRequisite.ViewModel
                                 if (cnt != MAX_INSTALL_COUNT)
                                 {
                                     PrerequisteRequireReboot = true;
-                                    if (prerequisiteInfo.REBOOTSTATUS == (int)Constants.eRebootStatus.eRebootImmediate)
+                                    if (prerequisiteInfo.REBOOTSTATUS == (int)eRebootStatus.eRebootImmediate)
                                     {
                                         Trace.WriteLine(String.Format("Reboot status is Reboot Immediate." +
                                                         "So,Setting rebootrequireafterthisprereqinstall to true"),
                                                         TraceEventType.Information.ToString());
                                         bRebootRequired = true;
                                     }
-                                    else if (prerequisiteInfo.REBOOTSTATUS == (int)Constants.eRebootStatus.eRebootAfterPreReqs)
+                                    else if (prerequisiteInfo.REBOOTSTATUS == (int)eRebootStatus.eRebootAfterPreReqs)
                                     {
                                         Trace.WriteLine(String.Format("Reboot status is Reboot After Prereqs." +
                                                         "So, Setting m_nRebootStatus to RebootAfterPreReqs"),
@@ -623,7 +623,7 @@ namespace PreRequisite.ViewModel
                                         m_nRebootStatus = eRebootStatus.eRebootAfterPreReqs;
                                        
                                     }
-                                    else if (prerequisiteInfo.REBOOTSTATUS == (int)Constants.eRebootStatus.eRebootAfterInstall)
+                                    else if (prerequisiteInfo.REBOOTSTATUS == (int)eRebootStatus.eRebootAfterInstall)
                                     {
                                         Trace.WriteLine(String.Format("Reboot status is eRebootAfterInstall." +
                                                         "So, Setting m_nRebootStatus to RebootAfterInstall"),
@@ -647,7 +647,7 @@ namespace PreRequisite.ViewModel
                                     switch (prerequisiteInfo.REBOOTSTATUS)
                                     {
                                         
-                                        case (int)Constants.eRebootStatus.eRebootImmediate:
+                                        case (int)eRebootStatus.eRebootImmediate:
                                           string showMessge =  local.GetLocalizedString("IDS_REBOOT_QUERY");
                                             if (string.IsNullOrEmpty(showMessge))
                                             {
@@ -686,13 +686,13 @@ namespace PreRequisite.ViewModel
 
                                             break;
 
-                                        case (int)Constants.eRebootStatus.eRebootAfterPreReqs:
+                                        case (int)eRebootStatus.eRebootAfterPreReqs:
                                             Trace.WriteLine($"{prerequisiteInfo.Name} is setting reboot required after prereq installed.",
                                                 TraceEventType.Information.ToString());
                                             m_nRebootStatus = eRebootStatus.eRebootAfterPreReqs;
                                             break;
 
-                                        case (int)Constants.eRebootStatus.eRebootAfterInstall:
+                                        case (int)eRebootStatus.eRebootAfterInstall:
                                             if (m_nRebootStatus == eRebootStatus.eRebootNotRequired)
                                             {
                                                 Trace.WriteLine($"{prerequisiteInfo.Name} is setting reboot required after complete installation.",

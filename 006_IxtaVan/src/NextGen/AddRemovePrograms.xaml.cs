@@ -152,7 +152,7 @@ namespace IxtaVan.NextGen
           
             if (ARPRemoveRadioButton.IsChecked == true)
             {
-                somedata[StateConstants.INSTALLACTION] = StateConstants.InstallActions.Uninstall;
+                somedata[StateConstants.INSTALLACTION] = StateConstants.InstallActions.DoingUninstall;
                 // When the user has turned off the confirm pages, the chosen action runs at once
                 // without ConfirmUninstall or ConfirmRepair.
                 if (bDonotShow)
@@ -233,7 +233,7 @@ namespace IxtaVan.NextGen
             }
             else if (ARPModifyRadioButton.IsChecked == true)
             {
-                somedata[StateConstants.INSTALLACTION] = StateConstants.InstallActions.Modify;
+                somedata[StateConstants.INSTALLACTION] = StateConstants.InstallActions.DoingModify;
                 this.DialogResult = true;
             }
 
@@ -252,7 +252,7 @@ namespace IxtaVan.NextGen
             rmsi = new RepairMsiFiles(somedata);
            
 
-            somedata[StateConstants.INSTALLACTION] = StateConstants.InstallActions.Repair;
+            somedata[StateConstants.INSTALLACTION] = StateConstants.InstallActions.DoingRepair;
             //Do repair
 
 
@@ -301,7 +301,7 @@ namespace IxtaVan.NextGen
            
 
             this.Topmost = true;
-            if (MyOpts != null && MyOpts.Contains(CInstallOptions.Options.AllowInstallGuide))
+            if (MyOpts != null && MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
             {
                 AddRemoveProgramsViewInstallGuide.Visibility = System.Windows.Visibility.Visible;               
             }

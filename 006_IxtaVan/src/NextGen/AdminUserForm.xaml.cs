@@ -279,7 +279,7 @@ namespace IxtaVan.NextGen
 
 			this.chkLocalAccount.IsChecked = true;
 
-			if( MyOpts.Contains( CInstallOptions.Options.INTERACTIVE ) )
+			if( MyOpts.Contains( CInstallOptions.Options.InstallGuideButton ) )
 			{
 				// For silent display the help file directory is the current directory, so don't show this button.
 				AdminUserViewInstallGuide.Visibility = Visibility.Visible;

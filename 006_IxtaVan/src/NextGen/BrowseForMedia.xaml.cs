@@ -282,7 +282,7 @@ namespace IxtaVan.NextGen
                 // Pressing OK only scans the CD drives again; a file chosen with Browse has
                 // already closed the dialog by the time OK could be used.
                 string incorrectFileText = lss.GetLocalizedTextFor("BMIncorrectFile");
-                DisplayMessageBox.Show(incorrectFileText, TitleText, DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Exclamation);
+                DisplayMessageBox.Show(incorrectFileText, TitleText, DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Warning);
             }
             else
             {
@@ -380,13 +380,13 @@ namespace IxtaVan.NextGen
                             // through the setter also clears it in StateInfo.
                             InstallFilesDirectoryPath = string.Empty;
                             DisplayMessageBox.Show(lss.GetLocalizedTextFor("BMDoesntMatch"), TitleText, 
-                                DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Exclamation);
+                                DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Warning);
                         }
                     }
                     else
                     {
                         string incorrectFileText = lss.GetLocalizedTextFor("BMIncorrectFile");
-                        DisplayMessageBox.Show(incorrectFileText, TitleText, DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Exclamation);
+                        DisplayMessageBox.Show(incorrectFileText, TitleText, DisplayMessageBoxButton.OK, DisplayMessageBoxImage.Warning);
                     }
                 }
             }

@@ -252,7 +252,7 @@ namespace IxtaVan.NextGen
         {
             // The guide button shows only when options exist and enable it; Hidden keeps its place
             // in the layout.
-            if (this.MyOpts != null && MyOpts.Contains(CInstallOptions.Options.ENABLEINSTALLGUIDE))
+            if (this.MyOpts != null && MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
             {
                 this.ConfirmFeatureChangeViewInstallGuide.Visibility = Visibility.Visible;
             }

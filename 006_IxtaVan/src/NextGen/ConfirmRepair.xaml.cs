@@ -139,7 +139,7 @@ namespace IxtaVan.NextGen
         /// <param name="e">Represents the Event State.</param>
         private void ConfirmRepair_Load(object sender, RoutedEventArgs e)
         {
-            if (this.MyOpts != null && this.MyOpts.Contains(CInstallOptions.Options.ENABLEINSTALLGUIDE))
+            if (this.MyOpts != null && this.MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
             {
                 this.ConfirmRepairViewInstallGuide.Visibility = Visibility.Visible;
             }

@@ -339,7 +339,7 @@ namespace IxtaVan.NextGen
         {
             // The guide button is hidden rather than collapsed, so the space it takes up stays in
             // the button row.
-            if (MyOpts != null && MyOpts.Contains(CInstallOptions.Options.VIEWINSTALLGUIDE))
+            if (MyOpts != null && MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
             {
                 this.ConfirmUninstallViewInstallGuide.Visibility = Visibility.Visible;
             }

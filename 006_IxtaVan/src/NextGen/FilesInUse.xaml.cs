@@ -107,7 +107,7 @@ namespace IxtaVan.NextGen {
 
         private void FilesInUse_Loaded(object sender, RoutedEventArgs e)
         {
-            if (MyOpts != null && MyOpts.Contains(CInstallOptions.Options.SHOW_INSTALLGUIDE)) {
+            if (MyOpts != null && MyOpts.Contains(CInstallOptions.Options.InstallGuideButton)) {
                 this.FilesInUseViewInstallGuide.Visibility = Visibility.Visible;
             } else {
                 // Hidden keeps the button's space, so the other buttons stay where they are.

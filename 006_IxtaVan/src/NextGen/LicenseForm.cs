@@ -229,7 +229,7 @@ namespace IxtaVan.NextGen
                 // Loaded runs after construction.
                 Title = lss.LocalizedFormTitle;
                 // set the display of Install Guide
-                if (MyOpts.Contains(CInstallOptions.Options.dispInstallGuide))
+                if (MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
                 {
                     LicenseFormViewInstallGuide.Visibility = System.Windows.Visibility.Visible;
                 }

@@ -180,7 +180,7 @@ namespace IxtaVan.NextGen
 
                     foreach (FeatureNode f in diff)
                     {
-                        if (f.SelectedState == FeatureNode.SelectedStates.SELECTED)
+                        if (f.SelectedState == FeatureNode.SelectedStates.CheckedForInstall)
                         {
                             bChange = true;
                             break;

@@ -198,10 +198,10 @@ namespace IxtaVan.NextGen
             List<EULAInfo> eulainfoCollection = props[StateConstants.EULAINFO] as List<EULAInfo>;
             // Hidden nested-checkbox features never contribute licences. Only SELECTED or
             // NEUTRALUNSELECTED features count.
-            if (eulainfoCollection != null && !featureNode.ContainsFeatureState(FeatureNode.FeatureStates.STATENESTEDCHKBOXHIDDEN))
+            if (eulainfoCollection != null && !featureNode.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI))
             {
-                if (featureNode.SelectedState == FeatureNode.SelectedStates.SELECTED
-                  || featureNode.SelectedState == FeatureNode.SelectedStates.NEUTRALUNSELECTED)
+                if (featureNode.SelectedState == FeatureNode.SelectedStates.CheckedForInstall
+                  || featureNode.SelectedState == FeatureNode.SelectedStates.GreyChecked)
                 {
                     string list, parentList;
                     foreach (EULAInfo eulainfo in eulainfoCollection)

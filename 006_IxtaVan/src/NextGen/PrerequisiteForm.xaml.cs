@@ -212,9 +212,9 @@ namespace IxtaVan.NextGen
                 // checked. Deselected features add nothing.
                 foreach (FeatureNode fn in listOfAllFeatures) // prime the pump with the stuff to start with
                 {
-                    if (fn.SelectedState == FeatureNode.SelectedStates.On || fn.SelectedState == FeatureNode.SelectedStates.ReadOnly)
+                    if (fn.SelectedState == FeatureNode.SelectedStates.CheckedForInstall || fn.SelectedState == FeatureNode.SelectedStates.InstalledPreviously)
                     {
-                        if (!fn.ContainsFeatureState(FeatureNode.FeatureStates.DisableFeature))
+                        if (!fn.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq))
                         {
                             if (!String.IsNullOrEmpty(fn.Prerequisite))
                             {
@@ -772,7 +772,7 @@ namespace IxtaVan.NextGen
 
                 this.TitleText = this.Title = lss.LocalizedFormTitle;
 
-                if (MyOpts.Contains(CInstallOptions.Options.ShowInstallGuide))
+                if (MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
                 {
                     PrerequisiteFormViewInstallGuide.Visibility = System.Windows.Visibility.Visible;
                 }
@@ -1650,7 +1650,7 @@ namespace IxtaVan.NextGen
         private string ReturnSubstitutedString(string InString)
         {
             //Property Templating 
-            PropertyTemplating templ = new PropertyTemplating(ParamList, PropertyTemplating.PropertyType.Property);
+            PropertyTemplating templ = new PropertyTemplating(ParamList, PropertyTemplating.PropertyType.InstallProperties);
             string CommandMsi = templ.ResolveString(InString, null);
 
             Trace.WriteLine("Prereq form resolved " + InString + " as " + CommandMsi, TraceEventType.Information.ToString());
@@ -1742,7 +1742,7 @@ namespace IxtaVan.NextGen
                     // state for later forms.
                     switch (preq.REBOOTSTATUS)
                     {
-                        case (int)CheckPrereqIniFile.StatusEnum.REBOOTPROMPTIMMEDIATE:
+                        case (int)CheckPrereqIniFile.eRebootStatus.eRebootImmediate:
                             {
                                 RebootForm rb = new RebootForm(ParamList);
                                 bool? b = rb.ShowDialog();
@@ -1752,12 +1752,12 @@ namespace IxtaVan.NextGen
                                 }
                                 break;
                             }
-                        case (int)CheckPrereqIniFile.StatusEnum.REBOOTPROMPTATEND:
+                        case (int)CheckPrereqIniFile.eRebootStatus.eRebootAfterPreReqs:
                             {
                                 bReboot = true;
                                 break;
                             }
-                        case (int)CheckPrereqIniFile.StatusEnum.REBOOTPROMPTNONE:
+                        case (int)CheckPrereqIniFile.eRebootStatus.eRebootAfterInstall:
                             {
                                 ParamList[StateConstants.REBOOTREQUIRED] = "true";
                                 break;

@@ -118,7 +118,7 @@ namespace IxtaVan.NextGen {
                 }
             }
 
-            if (MyOpts.Contains(CInstallOptions.Options.InstallGuide)) {
+            if (MyOpts.Contains(CInstallOptions.Options.InstallGuideButton)) {
                 ProductGroupFormViewInstallGuide.Visibility = Visibility.Visible;
             } else {
                 ProductGroupFormViewInstallGuide.Visibility = Visibility.Hidden;

@@ -217,7 +217,7 @@ namespace IxtaVan.NextGen
                 // is expected to have a matching node in Feats.
                 FeatureNode fn = Feats.GetFeatureNode(f.FeatureName, f.MSIProdGuid);
 
-                if (f.SelectedState == FeatureNode.SelectedStates.SELECTED_YES)
+                if (f.SelectedState == FeatureNode.SelectedStates.CheckedForInstall)
                 {
                     if (!string.IsNullOrEmpty(f.FeatureParent))
                     {
@@ -247,7 +247,7 @@ namespace IxtaVan.NextGen
 
                             TreeViewItem childItem = null;
 
-                            if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HIDETITLE) == false)
+                            if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
                             {
                                 childItem = new TreeViewItem();
                                 childItem.Header = f.FeatureTitle;
@@ -265,7 +265,7 @@ namespace IxtaVan.NextGen
                                 }
                                 CummulativeSize = CummulativeSize + featureNode.Cost;
                             }
-                            f.SelectedState = FeatureNode.SelectedStates.SELECTED_YES;
+                            f.SelectedState = FeatureNode.SelectedStates.CheckedForInstall;
                             // The parent is looked up with a null GUID, and the header item is
                             // tagged with it; the tag may be null.
                             FeatureNode fnParent = Feats.GetFeatureNode(f.FeatureParent, null);
@@ -285,7 +285,7 @@ namespace IxtaVan.NextGen
                             {
                                 TreeViewItem FeatureTreeViewItem = null;
 
-                                if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HIDETITLE) == false)
+                                if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
                                 {
                                     FeatureTreeViewItem = new TreeViewItem();
                                     FeatureTreeViewItem.Header = f.FeatureTitle;
@@ -295,7 +295,7 @@ namespace IxtaVan.NextGen
                                     FeatureTreeViewItem.Tag = f;
                                 }
                                 CummulativeSize = CummulativeSize + f.Cost;
-                                f.SelectedState = FeatureNode.SelectedStates.SELECTED_YES;
+                                f.SelectedState = FeatureNode.SelectedStates.CheckedForInstall;
                             }
                         }                        
                     }
@@ -307,7 +307,7 @@ namespace IxtaVan.NextGen
                         if (childItem == null)
                         {
                             TreeViewItem FeatureTreeViewItem = null;
-                            if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HIDETITLE) == false)
+                            if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
                             {
                                 FeatureTreeViewItem = new TreeViewItem();
                                 FeatureTreeViewItem.Header = f.FeatureTitle;
@@ -346,7 +346,7 @@ namespace IxtaVan.NextGen
 
             try
             {
-                if (MyOpts.Contains(CInstallOptions.Options.IncludeInstallGuide))
+                if (MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
                 {
                     QPVerifyInstallFormViewInstallGuide.Visibility = Visibility.Visible;
                 }
@@ -393,7 +393,7 @@ namespace IxtaVan.NextGen
                 CustomInstallCheck.IsChecked = true;
             }
 
-            QPCheckChildNodes(FeatureNode.SelectedStates.SELECTED_YES);
+            QPCheckChildNodes(FeatureNode.SelectedStates.CheckedForInstall);
 
             if (!props.ContainsKey(StateConstants.RESTARTEDONREBOOT))
             {
@@ -417,7 +417,7 @@ namespace IxtaVan.NextGen
                     return;
                 }
             }
-            PopulateFeatureTreePreSelected( FeatureNode.SelectedStates.SELECTED_YES,
+            PopulateFeatureTreePreSelected( FeatureNode.SelectedStates.CheckedForInstall,
                                             featStates.GetCheckedStateForInstall);
             this.Title = lss.LocalizedFormTitle;
 
@@ -459,8 +459,8 @@ namespace IxtaVan.NextGen
                         Trace.WriteLine("No Quick Picks are provided RunDoNotShowWorkFlow", TraceEventType.Information.ToString());
                         return workflowRun;
                     }
-                    QPCheckChildNodes(FeatureNode.SelectedStates.SELECTED_YES);
-                    PopulateFeatureTreePreSelected(FeatureNode.SelectedStates.SELECTED_YES,
+                    QPCheckChildNodes(FeatureNode.SelectedStates.CheckedForInstall);
+                    PopulateFeatureTreePreSelected(FeatureNode.SelectedStates.CheckedForInstall,
                                            featStates.GetCheckedStateForInstall);                   
                     QPVerifyInstallFormNext_Click(null, null);
 
@@ -484,7 +484,7 @@ namespace IxtaVan.NextGen
             this.Topmost = false;
             // Undoes the selection made on load so the previous screen sees the quick pick
             // children unselected.
-            QPCheckChildNodes(FeatureNode.SelectedStates.SELECTED_NO);
+            QPCheckChildNodes(FeatureNode.SelectedStates.NotCheckedForInstall);
 
             if (CustomInstallCheck.IsChecked == true)
             {
@@ -576,7 +576,7 @@ namespace IxtaVan.NextGen
                     Trace.WriteLine("Adding pre specified feature " + featureName,
                         TraceEventType.Information.ToString());
                     FeatureNode quickPickNode = QFeats.GetFeatureNode(featureName, null);
-                    if ((quickPickNode != null) && !quickPickNode.ContainsFeatureState(FeatureNode.FeatureStates.DISALLOW))
+                    if ((quickPickNode != null) && !quickPickNode.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq))
                     {
                         SelectedQP.AddFeature(quickPickNode);
                     }
@@ -584,7 +584,7 @@ namespace IxtaVan.NextGen
                     {
                         Trace.WriteLine("Invalid/Disallowed Quick Pick ignored : " + featureName,
                             TraceEventType.Warning.ToString());
-                        if ((quickPickNode != null) && quickPickNode.ContainsFeatureState(FeatureNode.FeatureStates.DISALLOW))
+                        if ((quickPickNode != null) && quickPickNode.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq))
                         {
                             Trace.WriteLine("Disallowed reason : " + quickPickNode.FeatureDisallowReason,
                             TraceEventType.Information.ToString());
@@ -610,8 +610,8 @@ namespace IxtaVan.NextGen
                 Trace.WriteLine("No Quick Picks are provided in response file", TraceEventType.Information.ToString());
                 return true;
             }
-            QPCheckChildNodes(FeatureNode.SelectedStates.SELECTED_YES);
-            PopulateFeatureTreePreSelected(FeatureNode.SelectedStates.SELECTED_YES,
+            QPCheckChildNodes(FeatureNode.SelectedStates.CheckedForInstall);
+            PopulateFeatureTreePreSelected(FeatureNode.SelectedStates.CheckedForInstall,
                                                 featStates.GetCheckedStateForInstall);
            
             // Closes the flow through the same path as the Next button, which stores the
@@ -644,7 +644,7 @@ namespace IxtaVan.NextGen
                     // comment nor a disallow reason, it stays empty.
                     QPVerifyInstallFeatureText.Clear();
                     string disallowText = null;
-                    if (selectedNode.ContainsFeatureState(FeatureNode.FeatureStates.DISALLOW) == true
+                    if (selectedNode.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq) == true
                         && selectedNode.FeatureDisallowReason != null)
                     {
                         disallowText = selectedNode.FeatureDisallowReason;

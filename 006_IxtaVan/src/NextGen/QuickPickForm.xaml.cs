@@ -90,7 +90,7 @@ namespace IxtaVan.NextGen
                 }
             }
 
-            if (MyOpts.Contains(CInstallOptions.Options.HelpPage))
+            if (MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
             {
                 QuickPickGroupFormViewInstallGuide.Visibility = Visibility.Visible;
             }

@@ -15,9 +15,7 @@ using System.Collections;
 using System.Runtime.Versioning;
 using System.Security;
 using System.Windows.Threading;
-using IxtaVan.FuncEvalBlock;
 using IxtaVan.Models;
-using IxtaVan.Resources;
 using System.Resources;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 
@@ -126,7 +124,7 @@ namespace IxtaVan.NextGen
             {
                 foreach (FeatureNode f in Feats)
                 {
-                    f.SelectedState = FeatureNode.SelectedStates.Unselected;
+                    f.SelectedState = FeatureNode.SelectedStates.NotCheckedForInstall;
                 }
             }
 
@@ -167,7 +165,7 @@ namespace IxtaVan.NextGen
             // Next stays disabled until at least one quick pick is checked.
             this.QuickPicksFormNext.IsEnabled = AnyCheckedQP();
 
-            if (this.MyOpts.Contains(CInstallOptions.Options.InstallGuide))
+            if (this.MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
             {
                 this.QuickPicksFormViewInstallGuide.Visibility = System.Windows.Visibility.Visible;
             }
@@ -212,7 +210,7 @@ namespace IxtaVan.NextGen
 
                             if (string.Compare(s, m_feature.QuickPickName) == 0)
                             {
-                                if ((ql.SelectedState == FeatureNode.SelectedStates.Selected))
+                                if ((ql.SelectedState == FeatureNode.SelectedStates.CheckedForInstall))
                                 {
                                     Trace.WriteLine("QuickPick sleced is " + m_feature.QuickPickName + " as " + ql.FeatureName + " feature is installed ",
                                     System.Diagnostics.TraceEventType.Information.ToString());
@@ -238,7 +236,7 @@ namespace IxtaVan.NextGen
             {
                 //always mark children nodes as unselected for a fresh start
                 //so that the previously checked can be unchecked if needed
-                fn.SelectedState = FeatureNode.SelectedStates.Unselected;
+                fn.SelectedState = FeatureNode.SelectedStates.NotCheckedForInstall;
             }
 
             foreach (FeatureNode fn in Feats)
@@ -312,21 +310,21 @@ namespace IxtaVan.NextGen
                             {
                                 //all features are locked they cannot change
                                 //selected state
-                                fn.SelectedState = FeatureNode.SelectedStates.Lock;
+                                fn.SelectedState = FeatureNode.SelectedStates.InstalledPreviously;
                             }
                             else
                             {
-                                fn.SelectedState = FeatureNode.SelectedStates.Selected;
+                                fn.SelectedState = FeatureNode.SelectedStates.CheckedForInstall;
                             }
                         }
                         else
                         {
-                            fn.SelectedState = FeatureNode.SelectedStates.Selected;
+                            fn.SelectedState = FeatureNode.SelectedStates.CheckedForInstall;
                         }
                     }
                     else
                     {
-                        fn.SelectedState = FeatureNode.SelectedStates.Unselected;
+                        fn.SelectedState = FeatureNode.SelectedStates.NotCheckedForInstall;
                     }
                     Trace.WriteLine(fn.FeatureName + " selected state is " + fn.SelectedState.ToString(), System.Diagnostics.TraceEventType.Information.ToString());
                     object tempObject = fn as object;
@@ -649,7 +647,7 @@ namespace IxtaVan.NextGen
                 // Child features are selected only after SelectedQP has been rebuilt from the
                 // current check boxes. Otherwise features would follow the selection that was
                 // passed in.
-                this.QPCheckChildNodes(FeatureNode.SelectedStates.Selected);
+                this.QPCheckChildNodes(FeatureNode.SelectedStates.CheckedForInstall);
             }
 
             if (!bDontNotShow && Helper.DoingModify(props))

@@ -92,9 +92,9 @@ namespace IxtaVan.NextGen
             bool bSQLSelectedFound = false;
             foreach (FeatureNode item in currState)
             {
-                if (item.SelectedState == FeatureNode.SelectedStates.Select || item.SelectedState == FeatureNode.SelectedStates.SelectSubtreeIncomplete)
+                if (item.SelectedState == FeatureNode.SelectedStates.CheckedForInstall || item.SelectedState == FeatureNode.SelectedStates.GreyChecked)
                 {
-                    if (!item.ContainsFeatureState(FeatureNode.FeatureStates.Hidden) && !string.IsNullOrEmpty(item.Prerequisite))
+                    if (!item.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) && !string.IsNullOrEmpty(item.Prerequisite))
                     {
                         // Names are split on commas without trimming. So "A, B" yields "A" and "
                         // B", and " B" will not match a map entry named "B".
@@ -220,10 +220,10 @@ namespace IxtaVan.NextGen
                         if (isMet)
                         {
                             prerequisiteFound = true;
-                            if (prereq.Type == (int)MpiPrereqType.Negative)
+                            if (prereq.Type == (int)CheckPrereqIniFile.eInstallType.eNegative)
                             {
                                 negativefound = true;
-                                if (prereq.MinRequired == (int)MpiMinRequired.mpiMinRequired)
+                                if (prereq.MinRequired == (int)CheckPrereqIniFile.eMinRequiredType.eRequired)
                                 {
                                     Trace.WriteLine("Prerequisite " + prereq.Name + " found which is of type negavite and has min required to true", TraceEventType.Information.ToString());
                                     negativeMinReqFound = true;
@@ -254,12 +254,12 @@ namespace IxtaVan.NextGen
                                 prerequisiteFound = true;
 
                                 // Check Prerequisite type  
-                                if (prereq.Type == (int)MpiPrereqType.Negative)
+                                if (prereq.Type == (int)CheckPrereqIniFile.eInstallType.eNegative)
                                 {
                                     negativefound = true;
 
                                     // Check whether MpiMinRequired is set
-                                    if (prereq.MinRequired == (int)MpiMinRequired.mpiMinRequired)
+                                    if (prereq.MinRequired == (int)CheckPrereqIniFile.eMinRequiredType.eRequired)
                                     {
                                         Trace.WriteLine("Prerequisite " + prereq.Name + " found which is of type negavite and has min required to true", TraceEventType.Information.ToString());
                                         negativeMinReqFound = true;
@@ -274,7 +274,7 @@ namespace IxtaVan.NextGen
                                     posExceededreqFound = true;
 
                                     // Check whether MpiMinRequired is set
-                                    if (prereq.MinRequired == (int)MpiMinRequired.mpiMinRequired)
+                                    if (prereq.MinRequired == (int)CheckPrereqIniFile.eMinRequiredType.eRequired)
                                     {
                                         Trace.WriteLine("Prerequisite " + prereq.Name + " is Exceeded requirement has minrequired true", TraceEventType.Information.ToString());
                                         posMinReqFound = true;

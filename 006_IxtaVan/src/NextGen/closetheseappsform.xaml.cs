@@ -14,8 +14,6 @@ using System.Security.Permissions;
 using System.Security;
 using IxtaVan.Models;   
 using IxtaVan;
-using SifInteropWrapper;
-using IxtaVan.FormLibResource;
 
 namespace IxtaVan.NextGen
 {
@@ -402,8 +400,8 @@ namespace IxtaVan.NextGen
 
             if (MyOpts != null)
             {
-                // The install guide button is shown only when the UNCINSTALLABLE option is set.
-                if (MyOpts.Contains(CInstallOptions.Options.UNCINSTALLABLE))
+                // The install guide button is shown only when the InstallGuideButton option is set.
+                if (MyOpts.Contains(CInstallOptions.Options.InstallGuideButton))
                 {
                     CloseTheseAppsViewInstallGuide.Visibility = Visibility.Visible;
                 }

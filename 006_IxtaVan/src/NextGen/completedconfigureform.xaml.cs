@@ -8,8 +8,6 @@ using System.Collections;
 using System.IO;
 using System.Diagnostics;
 using System.Collections.Generic;
-using IxtaVan.FormLibResource;
-using SifInteropWrapper;
 using System.Security;
 using System.Security.Permissions;
 

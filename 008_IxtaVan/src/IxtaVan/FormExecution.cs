@@ -619,7 +619,7 @@ namespace IxtaVan
                 {
                     string errorString = string.Empty;
 
-                    errorString = support.GetLocalizedString("ReadyToUpgradeErrorBothFormPresent");
+                    errorString = support.GetLocalizedString("ReadyToInstallErrorBothFormPresent");
 
                     // The LocalizedStrings text is used only when the localization support has no
                     // string for the key.
@@ -721,7 +721,7 @@ namespace IxtaVan
 
                     if (l != null && string.IsNullOrEmpty(errorString))
                     {
-                        errorString = l.GetLocalizedTextFor("ReadyToInstallErrorBothFormPresent");
+                        errorString = l.GetLocalizedTextFor("ReadyToUpgradeErrorBothFormPresent");
                     }
 
                     IxtaVan.ViewModels.DisplayMessageBox.CurrentCulture = LocalizationSupport.Culture;
@@ -870,7 +870,7 @@ namespace IxtaVan
                         FeatureCollection fcollection = this.aState[StateConstants.LISTFEATURENODES] as FeatureCollection;
                         foreach (FeatureNode f in fcollection)
                         {
-                            if (f.MSIProdGuid != null && k.Value.ToString().Contains(f.MSIProdGuid) && f.SelectedState == FeatureNode.SelectedStates.Selected)
+                            if (f.MSIProdGuid != null && k.Value.ToString().Contains(f.MSIProdGuid) && f.SelectedState == FeatureNode.SelectedStates.CheckedForInstall)
                             {
                                 CustomFormShow = true;
                                 break;

@@ -2310,7 +2310,7 @@ namespace IxtaVan
             XmlAttributeCollection OptsAtts = xopts.Attributes;
             // Set before the attributes are read, so allowcustompath stays "true" when the
             // attribute is absent or the node has no attributes at all.
-            MyOpts.SetStringOption(CInstallOptions.Options.allowcustompath, "true");
+            MyOpts.SetStringOption(CInstallOptions.Options.BrowseButton, "true");
             if (OptsAtts == null)
             {
                 return;
@@ -2336,37 +2336,37 @@ namespace IxtaVan
                     case "removeatuninstall":
                         Boolean bValue = false;
                         bValue = (strTempValue == "true") ? true : false;
-                        MyOpts.SetOption(CInstallOptions.Options.removeatuninstall, bValue);
+                        MyOpts.SetOption(CInstallOptions.Options.RemoveFilesAtUninstall, bValue);
                         break;
                     case "singlemsitransaction":
                         Boolean sValue = false;
                         sValue = (strTempValue == "true") ? true : false;
-                        MyOpts.SetOption(CInstallOptions.Options.singlemsitransaction, sValue);
+                        MyOpts.SetOption(CInstallOptions.Options.SingleMsiTransaction, sValue);
                         break;
                     case "installguide":
                         Boolean iValue = false;
                         iValue = (strTempValue == "true") ? true : false;
-                        MyOpts.SetOption(CInstallOptions.Options.installguide, iValue);
+                        MyOpts.SetOption(CInstallOptions.Options.InstallGuideButton, iValue);
                         break;
                     case "installguidename":
-                        MyOpts.SetStringOption(CInstallOptions.Options.installguidename, strValue);
+                        MyOpts.SetStringOption(CInstallOptions.Options.InstallGuideName, strValue);
                         break;
                     case "arpicon":
-                        MyOpts.SetStringOption(CInstallOptions.Options.arpicon, strValue);
+                        MyOpts.SetStringOption(CInstallOptions.Options.ArpIcon, strValue);
                         break;
                     case "installmsihiddenfeatures":
                         Boolean hValue = false;
                         hValue = (strTempValue == "true") ? true : false;
-                        MyOpts.SetOption(CInstallOptions.Options.installmsihiddenfeatures, hValue);
+                        MyOpts.SetOption(CInstallOptions.Options.InstallMsiHiddenFeatures, hValue);
                         break;
                     case "allowcustompath":
-                        MyOpts.SetStringOption(CInstallOptions.Options.allowcustompath, strValue);
+                        MyOpts.SetStringOption(CInstallOptions.Options.BrowseButton, strValue);
                         break;
                     case "installprereqswithproducts":
-                        MyOpts.SetStringOption(CInstallOptions.Options.installprereqswithproducts, strValue);
+                        MyOpts.SetStringOption(CInstallOptions.Options.Readytoinstallprereqandprod, strValue);
                         break;
                     case "supportlocalization":
-                        MyOpts.SetStringOption(CInstallOptions.Options.supportlocalization, strValue);
+                        MyOpts.SetStringOption(CInstallOptions.Options.Supportlocalization, strValue);
                         break;
                     case "supportinstallandupgrade":
                         MyOpts.SetStringInstallUpgradeOption(strValue);
@@ -2604,17 +2604,17 @@ namespace IxtaVan
                 {
                     if (required == true)
                     {
-                        retNode.AddFeatureState(FeatureNode.FeatureStates.FeatureRequired);
+                        retNode.AddFeatureState(FeatureNode.FeatureStates.UserRequiredForInstall);
                     }
 
                     if (hidden == true)
                     {
-                        retNode.AddFeatureState(FeatureNode.FeatureStates.HiddenFeature);
+                        retNode.AddFeatureState(FeatureNode.FeatureStates.HiddenInUI);
                     }
 
                     if (bNoUnCheck == true)
                     {
-                        retNode.AddFeatureState(FeatureNode.FeatureStates.NoUncheckFeature);
+                        retNode.AddFeatureState(FeatureNode.FeatureStates.DisallowToUncheck);
                     }
 
                     if (strDependents != null)
@@ -2624,7 +2624,7 @@ namespace IxtaVan
 
                     if (bChecked == false)
                     {
-                        retNode.FeatureDefaultCheckState = FeatureNode.DefaultCheckState.NotDefaultChecked;
+                        retNode.FeatureDefaultCheckState = FeatureNode.DefaultCheckState.NotCheckedByDefault;
                     }
                 }
             }
@@ -3332,7 +3332,7 @@ namespace IxtaVan
             FeatureCollection Checked = MyState[StateConstants.LISTFEATURENODES] as FeatureCollection;
             // This is one pass in collection order. A follower disallowed here passes the state on
             // to its own followers only if the loop reaches it afterwards. Only followers marked
-            // HiddenFeature are affected.
+            // HiddenInUI are affected.
             foreach (FeatureNode feat in Checked)
             {
                 if (feat.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq))
@@ -3349,7 +3349,7 @@ namespace IxtaVan
                             FeatureNode nextFeat = Checked[featName];
                             //have to check this one, because this might have been already added with a state of
                             // required, which should potentially overwrite the not needed
-                            if ((nextFeat != null) && nextFeat.ContainsFeatureState(FeatureNode.FeatureStates.HiddenFeature) &&
+                            if ((nextFeat != null) && nextFeat.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) &&
                                 (!CheckAnyUiFeatureRequiresThisFeatureWhichDoesnotHaveDisallow(nextFeat)))
                             {
                                 string msg = nextFeat.FeatureName + " being disallowed because missing prereq for leader " + feat.FeatureName;
@@ -3673,7 +3673,7 @@ namespace IxtaVan
                 }
             }
             AssignValuesToStateConstants(state, gotEvents, gotInstallEvents, xname, preInstFeats, minGuiValues);
-            // This has to run last. It needs the HiddenFeature states that ProcessInstallFeatures
+            // This has to run last. It needs the HiddenInUI states that ProcessInstallFeatures
             // sets and the DisallowedPrereq states from every allow-for check. It also reads the
             // LISTFEATURENODES entry, which AssignValuesToStateConstants stores just above.
             CheckControlledFeaturesForMissingPrereqs(state);

@@ -51,7 +51,7 @@ namespace UpgradeDialogXAML
             // installed path from the CommonPath registry value.
             installerDASEngine = pi.GetInstallAttribute("Install.CurrentXmlFolder");
 
-            if (MyOpts.Contains(IxtaVan.CInstallOptions.Options.DISPLAYINSTALLERGUIDE))
+            if (MyOpts.Contains(IxtaVan.CInstallOptions.Options.InstallGuideButton))
             {
                 viewInstallGuide.Visibility = Visibility.Visible;
             }

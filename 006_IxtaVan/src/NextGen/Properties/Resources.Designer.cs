@@ -46,6 +46,12 @@ namespace IxtaVan.NextGen.Properties {
             }
         }
         
+        public static string IDS_UI_UninstallText {
+            get {
+                return ResourceManager.GetString("IDS_UI_UninstallText", resourceCulture);
+            }
+        }
+        
         public static string IDS_AIP_InProgressText {
             get {
                 return ResourceManager.GetString("IDS_AIP_InProgressText", resourceCulture);

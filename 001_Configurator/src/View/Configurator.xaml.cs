@@ -1,0 +1,133 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Forms.Integration;
+using System.Windows.Input;
+using global::Configurator.Common;
+using global::Configurator.Core;
+using global::Configurator.Model;
+using global::Configurator.ViewModel;
+
+namespace NGConfigurator.View
+{
+    /// <summary>
+    /// The main window: the product/feature tree, the selected plug-in, and the status messages
+    /// of the selected feature. The trace listener calls in from the plug-ins' threads.
+    /// </summary>
+    public partial class Configurator : Window
+    {
+        public List<MessageObject> m_MessageObjectCollection;
+        private List<FeaturePluginCollection> plugins;
+        private ConfiguratorViewModel viewModel;
+        private FeaturePluginModel selectedNode;
+
+        public Configurator()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Shows the loaded plug-ins until the window is closed.
+        /// </summary>
+        internal void ShowPlugins(List<FeaturePluginCollection> loadedPlugins)
+        {
+            plugins = loadedPlugins;
+            viewModel = new ConfiguratorViewModel(plugins, this);
+            viewModel.UpdateParentImage();
+            pluginTree.ItemsSource = viewModel.m_FeaturePluginCollectionList;
+            ShowDialog();
+        }
+
+        public void SetGotMessages()
+        {
+            Dispatcher.BeginInvoke(new System.Action(() => messagesButton.IsEnabled = true));
+        }
+
+        public FeaturePluginModel GetCurrentSelectedNode()
+        {
+            return selectedNode;
+        }
+
+        /// <summary>
+        /// The plug-in shown by a feature node, or pd when the node is no feature (a product node).
+        /// </summary>
+        public FeaturePlugin GetPluginDetails(FeaturePluginModel node, FeaturePlugin pd)
+        {
+            FeaturePlugin plugin = viewModel == null ? null : viewModel.GetFeaturePlugin(node.DisplayName);
+            return plugin ?? pd;
+        }
+
+        public void SetConfigureButton(bool enabled)
+        {
+            Dispatcher.BeginInvoke(new System.Action(() => configureButton.IsEnabled = enabled));
+        }
+
+        private void PluginTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            selectedNode = e.NewValue as FeaturePluginModel;
+            FeaturePlugin plugin = selectedNode == null ? null : GetPluginDetails(selectedNode, null);
+            pluginHost.Content = null;
+            configureButton.IsEnabled = plugin != null;
+            if (plugin == null)
+            {
+                return;
+            }
+            // A control plug-in is shown in place; a form plug-in opens with Configure.
+            if (plugin.ClassObject is UIElement && !(plugin.ClassObject is Window))
+            {
+                pluginHost.Content = plugin.ClassObject;
+            }
+            else if (plugin.ClassObject is System.Windows.Forms.Control && !(plugin.ClassObject is System.Windows.Forms.Form))
+            {
+                pluginHost.Content = new WindowsFormsHost { Child = (System.Windows.Forms.Control)plugin.ClassObject };
+            }
+        }
+
+        private void Configure_Click(object sender, RoutedEventArgs e)
+        {
+            FeaturePlugin plugin = GetPluginDetails(selectedNode, null);
+            if (plugin == null)
+            {
+                return;
+            }
+            NativeMethods.DisableX(this);
+            if (plugin.ClassObject is Window)
+            {
+                ((Window)plugin.ClassObject).Owner = this;
+                ((Window)plugin.ClassObject).ShowDialog();
+            }
+            else if (plugin.ClassObject is System.Windows.Forms.Form)
+            {
+                ((System.Windows.Forms.Form)plugin.ClassObject).ShowDialog();
+            }
+            NativeMethods.EnableX(this);
+            selectedNode.IconValue = (int)plugin.FeatureStatus;
+            viewModel.UpdateParentImage();
+        }
+
+        private void Messages_Click(object sender, RoutedEventArgs e)
+        {
+            MessageListViewModel listViewModel = new MessageListViewModel(plugins, m_MessageObjectCollection);
+            listViewModel.GetMessageDetails();
+            new global::Configurator.View.MessageListView(listViewModel, plugins, this) { Owner = this }.ShowDialog();
+        }
+
+        private void About_Click(object sender, RoutedEventArgs e)
+        {
+            new global::Configurator.View.AboutView(new AboutFormViewModel(plugins)) { Owner = this }.ShowDialog();
+        }
+
+        private void Close_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        private void ListBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ConfiguratorListModel item = listBox.SelectedItem as ConfiguratorListModel;
+            if (item != null)
+            {
+                global::Configurator.View.MessageDetailView.ShowMessage(item.Tag as MessageObject, plugins, this);
+            }
+        }
+    }
+}
