@@ -160,8 +160,8 @@ namespace IxtaVan.NextGen
             FeatureCollection toInstall = CollectFeatureListToInstall(Feats);
             FeatureCollection added = new FeatureCollection();
             FeatureCollection removed = new FeatureCollection();
-            SortedList<string, ArrayList> addedPerMsi = new SortedList<string, ArrayList>();
-            SortedList<string, ArrayList> removedPerMsi = new SortedList<string, ArrayList>();
+            SortedList<string, ArrayList> addedPerMsi = new SortedList<string, ArrayList>(StringComparer.OrdinalIgnoreCase);
+            SortedList<string, ArrayList> removedPerMsi = new SortedList<string, ArrayList>(StringComparer.OrdinalIgnoreCase);
             FeatureCollection changed = Helper.DoingModify(props) ? CompareFeatureChanges(OriginalInstalledFeatureList, toInstall) : toInstall;
             foreach (FeatureNode fn in changed)
             {

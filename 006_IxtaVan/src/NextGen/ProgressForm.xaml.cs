@@ -146,13 +146,14 @@ namespace IxtaVan.NextGen
                 List<MsiForInstall> toInstall = new List<MsiForInstall>();
                 for (MsiForInstall msi = msis.GetFirstMsi(); msi != null; msi = msis.GetNextMsi(msi))
                 {
-                    if (added.ContainsKey(msi.MSIProductGuid))
+                    // An upgrade also reinstalls the features the old product had.
+                    if (added.ContainsKey(msi.MSIProductGuid) || (Helper.DoingUpgrade(props) && msi.GetUpgradeFeatureList() != null))
                         toInstall.Add(msi);
                 }
                 ForProgress sendp = new ForProgress(worker, toInstall.Count);
                 foreach (MsiForInstall msi in toInstall)
                 {
-                    msi.InstallCommandLine = BuildCommandLine(msi, new ArrayList(added[msi.MSIProductGuid]));
+                    msi.InstallCommandLine = BuildCommandLine(msi, added.ContainsKey(msi.MSIProductGuid) ? new ArrayList(added[msi.MSIProductGuid]) : new ArrayList());
                     Trace.WriteLine("Installing " + msi.PathTo + " with " + msi.InstallCommandLine, TraceEventType.Information.ToString());
                     uint r = new InstallMsi(msi.PathTo, msi.InstallCommandLine, props, IntPtr.Zero).Run(sendp.SendProg);
                     sendp.IncrementFileCount();
