@@ -40,8 +40,13 @@ namespace InstallCore.Tests
             setupXml = Path.Combine(dir, "setup.xml");
             WindowsInstaller.StandInStore.FilePath = Path.Combine(dir, "store.xml");
             // The install log folder ReportErrors opens: under Mono, CommonProgramFiles is empty and
-            // "\" is no separator, so the folder is made here.
+            // "\" is no separator, so the folder is made here. Mono maps "ArchestrA\Install" to it when
+            // opening files but not in File.Exists or CreateDirectory: a link makes both one folder.
             Directory.CreateDirectory(Path.Combine("ArchestrA", "Install", Product));
+            if (Path.DirectorySeparatorChar == '/')
+            {
+                System.Diagnostics.Process.Start("ln", "-sfn ArchestrA/Install 'ArchestrA\\Install'").WaitForExit();
+            }
             WriteSetupXml(Step);
         }
 
