@@ -321,7 +321,7 @@ namespace IxtaVan
                     message = ls.GetLocalizedString("IDS_MESSAGE_CONTENT");
                     if (string.IsNullOrEmpty(message))
                     {
-                        message = IxtaVan.Properties.Resources.IDS_MESSAGE_CAPTION;
+                        message = IxtaVan.Properties.Resources.IDS_MESSAGE_CONTENT;
                     }
                 }
                 else

@@ -65,7 +65,7 @@ namespace InstallCore.Tests
                 "<features><feature id='Core' guid='" + Msi + "' defaultdesc='Core' /></features>" +
                 "<products><product guid='" + Msi + "' msipath='core.msi' /></products>" +
                 "<forms>" + attendedForm + "</forms>" +
-                "<silentforms>" + Step + "<form type='InstallCore.Tests.TestStep' module='InstallCore.Tests.dll' productguids='" + Msi + "' /></silentforms>" +
+                "<silentforms>" + Step + "<form type='InstallCore.Tests.TestStep' module='InstallCore.Tests.dll' productguids='" + Msi + "' donotshow='true' /></silentforms>" +
                 "<maintforms>" + Step + "</maintforms>" +
                 "<upgradeforms>" + Step + "</upgradeforms>" +
                 "<silentuninstallforms><form type='IxtaVan.Uninstall' /></silentuninstallforms>" +
@@ -96,6 +96,7 @@ namespace InstallCore.Tests
             KeyValuePair<string, string> custom = Assert.Single((List<KeyValuePair<string, string>>)state[StateConstants.CUSTOM_FORM_GUID]);
             Assert.Equal("TestStep:InstallCore.Tests.dll", custom.Key);
             Assert.Equal(Msi, custom.Value);
+            Assert.True(CommonUtil.IsDoNotShowSet(state, "TestStep"));
             Assert.Equal(0, state[StateConstants.FORM_Ix]);
             Assert.Equal(dir, ((ManageInstallProperties)state[StateConstants.INSTALLPROPERTYMANAGER]).GetInstallProperty("Install.CurrentXmlFolder"));
         }

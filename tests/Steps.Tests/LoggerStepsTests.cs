@@ -80,10 +80,22 @@ public class LoggerStepsTests : IDisposable
     }
 
     [Fact]
-    public void UninstallGateSkipsItselfOutsideUninstall()
+    public void SequenceEntryOfSetupXmlBuildsTheGateWhichSkipsItselfOutsideUninstall()
     {
-        Hashtable state = State(StateConstants.InstallActions.DoingInstall);
-        new CheckLoggerBeforeUninstall(state);
+        // The install log folder ReportErrors opens (under Mono CommonProgramFiles is empty).
+        string product = Guid.NewGuid().ToString("B").ToUpper();
+        Directory.CreateDirectory(Path.Combine("ArchestrA", "Install", product));
+        Directory.CreateDirectory(Path.Combine(dir, "External"));
+        string xml = Path.Combine(dir, "setup.xml");
+        File.WriteAllText(xml, "<mainproduct name='Demo' id='" + product + "' upgradeid='{5A1E0000-0000-0000-0000-000000000003}' buildversion='1.0' checkforupgrades='off'><silentforms>" +
+            "<form type='LoggerConfiguration.CheckLoggerBeforeUninstall' module='LoggerConfiguration.dll' /></silentforms></mainproduct>");
+        Hashtable state = new Hashtable();
+        StartProgram.ReadCommandLine(new[] { "/silent=true", "/xml=" + xml }, state);
+        Assert.True(StartProgram.PrepareState(state));
+        ((ReportErrors)state[StateConstants.REPORTERRORS]).Dispose();
+
+        Type step = Assert.Single((System.Collections.Generic.List<Type>)state[StateConstants.FORM_TO_CALL]);
+        Activator.CreateInstance(step, state);
         Assert.Equal(true, state[StateConstants.SKIPTHISFORM]);
     }
 }

@@ -305,8 +305,9 @@ namespace IxtaVan
 
         /// <summary>
         /// Reads the form sequence for the install action from its setup.xml section: each form
-        /// element names a type, its module beside the program (InstallCore.dll when left out) and
-        /// optionally the product GUIDs it is shown for.
+        /// element names a type, its module beside the program (InstallCore.dll when left out),
+        /// optionally the product GUIDs it is shown for, and donotshow="true" for the forms whose
+        /// do-not-show work flow runs (CommonUtil.IsDoNotShowSet).
         /// </summary>
         private static void ReadFormSequence(Hashtable state, XmlNode mainProduct, string programFolder)
         {
@@ -336,12 +337,17 @@ namespace IxtaVan
 
             List<Type> forms = new List<Type>();
             List<KeyValuePair<string, string>> customFormGuids = new List<KeyValuePair<string, string>>();
+            List<string> doNotShow = new List<string>();
             foreach (XmlElement form in section.SelectNodes("form"))
             {
                 string module = form.GetAttribute("module");
                 Assembly assembly = module.Length == 0 ? typeof(StartProgram).Assembly : Assembly.LoadFrom(Path.Combine(programFolder, module));
                 Type formType = assembly.GetType(form.GetAttribute("type"), true, true);
                 forms.Add(formType);
+                if (string.Compare(form.GetAttribute("donotshow"), "true", StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    doNotShow.Add(formType.Name);
+                }
                 if (form.HasAttribute("productguids"))
                 {
                     customFormGuids.Add(new KeyValuePair<string, string>(formType.Name + ":" + formType.Assembly.ManifestModule.Name, form.GetAttribute("productguids")));
@@ -350,6 +356,7 @@ namespace IxtaVan
             state[StateConstants.FORM_SEQUENCE_TO_FOLLOW] = sequence;
             state[StateConstants.FORM_TO_CALL] = forms;
             state[StateConstants.CUSTOM_FORM_GUID] = customFormGuids;
+            state[StateConstants.FORMS_DO_NOT_SHOW] = doNotShow;
         }
 
         #endregion
