@@ -94,4 +94,29 @@ public class ConfiguratorTests : IDisposable
         Assert.True(Directory.Exists(data));
         Assert.Equal("configured", sample.GetAttribute("status"));
     }
+
+    [Fact]
+    public void PluginUpdateReplacesOnlyAnOlderPlugin()
+    {
+        // %CommonProgramFiles% is empty under Mono, so the updates folder is relative here. Mono takes
+        // "Archestra\Bin\PluginUpdates" as one name in Directory.Exists and as a path when copying: a
+        // link makes both the same folder.
+        string updates = Path.Combine("Archestra", "Bin", "PluginUpdates");
+        Directory.CreateDirectory(updates);
+        Directory.CreateDirectory("plugins");
+        System.Diagnostics.Process.Start("ln", "-s Archestra/Bin/PluginUpdates 'Archestra\\Bin\\PluginUpdates'").WaitForExit();
+        // xunit.core has a higher file version than xunit.abstractions.
+        string bin = Path.GetDirectoryName(typeof(ConfiguratorTests).Assembly.Location);
+        string newer = Path.Combine(bin, "xunit.core.dll"), older = Path.Combine(bin, "xunit.abstractions.dll");
+        File.Copy(newer, Path.Combine(updates, "A.dll"));
+        File.Copy(older, Path.Combine("plugins", "A.dll"));
+        File.Copy(older, Path.Combine(updates, "B.dll"));
+        File.Copy(newer, Path.Combine("plugins", "B.dll"));
+
+        new CheckForNewPlugin().UpdatePlugins(Path.Combine(dir, "plugins", "A.dll"));
+
+        Assert.Equal(File.ReadAllBytes(newer), File.ReadAllBytes(Path.Combine("plugins", "A.dll")));
+        Assert.Equal(File.ReadAllBytes(newer), File.ReadAllBytes(Path.Combine("plugins", "B.dll")));
+        System.Diagnostics.Process.Start("rm", "'Archestra\\Bin\\PluginUpdates'").WaitForExit();
+    }
 }
