@@ -152,6 +152,7 @@ namespace InstallCore.Tests
             Assert.Equal(StateConstants.InstallActions.DoingUninstall, state[StateConstants.INSTALLACTION]);
             Assert.Equal("silentuninstallforms", state[StateConstants.FORM_SEQUENCE_TO_FOLLOW]);
             Assert.Equal(new[] { typeof(Uninstall) }, (List<Type>)state[StateConstants.FORM_TO_CALL]);
+            Assert.Equal("true", ((ManageInstallProperties)state[StateConstants.INSTALLPROPERTYMANAGER]).GetInstallProperty("Install.SilentInstall"));
         }
 
         [Fact]

@@ -207,6 +207,8 @@ namespace IxtaVan
 
             ManageInstallProperties mips = new ManageInstallProperties(state);
             mips.StoreInstallProperty("Install.CurrentXmlFolder", Path.GetDirectoryName(xmlFile));
+            // FormExecution runs any sequence silently with this property, the uninstall sequence too.
+            mips.StoreInstallProperty("Install.SilentInstall", (bool)state[StateConstants.SILENTINSTALL] ? "true" : "false");
             state[StateConstants.INSTALLPROPERTYMANAGER] = mips;
             state[StateConstants.INSTALLPROPERTYINTERFACE] = mips;
             state[StateConstants.USERPROPERTYMANAGER] = new ManageUserProperties(state);
