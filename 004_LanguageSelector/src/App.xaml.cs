@@ -114,15 +114,7 @@ namespace LanguageSelector
             get;
             set;
         }
-        private void Application_Exit(object sender, ExitEventArgs e)
-        {
-            // Only the error paths set Exit_Code; otherwise the code given to Shutdown (the chosen
-            // LCID) stays.
-            if (Exit_Code != 0)
-            {
-                e.ApplicationExitCode = Exit_Code;
-            }
-        }
+        private void Application_Exit(object sender, ExitEventArgs e)  { }
 
         /// <summary>
         /// Application start event
@@ -260,7 +252,9 @@ namespace LanguageSelector
             if (string.IsNullOrEmpty(SetupXmlPath))
             {
                 Exit_Code = -1;
-                Application.Current.Shutdown();
+                // Shutdown would still let WPF open the StartupUri window, whose view model throws
+                // on the empty path; the process ends here, as on a theme error.
+                Environment.Exit(Exit_Code);
             }
         }
 
@@ -304,7 +298,8 @@ namespace LanguageSelector
                 // when arguments are passed; otherwise the resource culture stays null and lookups
                 // use the thread's UI culture.
                 uint nCultureNo = 1033;
-                UInt32.TryParse(Culture, out nCultureNo);
+                if (!UInt32.TryParse(Culture, out nCultureNo))
+                    nCultureNo = 1033;
                 LanguageSelector.Properties.Resources.Culture = new System.Globalization.CultureInfo((int)nCultureNo);
             }
         }
