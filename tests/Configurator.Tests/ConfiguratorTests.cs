@@ -96,6 +96,14 @@ public class ConfiguratorTests : IDisposable
     }
 
     [Fact]
+    public void PluginMessageIsReadAsAStatusMessage()
+    {
+        string xml = new IWWPluginInterfaces.CreateMessage("P", "F").CreateXmlMessage("u", null, "20260102131415", "done", "Configure", "Error");
+        MessageObject mo = XmlMessageHandling.ParseXML(xml);
+        Assert.Equal("P F u done Configure Error 13", string.Join(" ", mo.ProductName, mo.FeatureName, mo.UserName, mo.ShortMessage, mo.Action, mo.MessageType, mo.Time.Hour));
+    }
+
+    [Fact]
     public void PluginUpdateReplacesOnlyAnOlderPlugin()
     {
         // %CommonProgramFiles% is empty under Mono, so the updates folder is relative here. Mono takes

@@ -96,7 +96,10 @@ namespace InstallCore.Tests
             feats.AddFeature(new FeatureNode("Core", null, null, Product, null, "Suite"));
             feats.AddFeature(new FeatureNode("Extra", null, null, Product, null, "Suite"));
 
+            var collector = (CollectFeatureData)state[StateConstants.FEATUREDATACOLLECTOR];
+            Assert.True(collector.StartCollectingMsiFeatureData());
             var page = new IxtaVan.NextGen.FeatureForm(state) { SFeatureList = "Extra" };
+            Assert.False(collector.NeedToWait);
             Assert.True(page.SilentCall());
             Assert.True(new DoModify(state).ObjectCall());
             foreach (MsiChange change in ((Dictionary<string, MsiChange>)state[StateConstants.PRODUCTCHANGES]).Values)
@@ -164,6 +167,11 @@ namespace InstallCore.Tests
             Assert.True(Skips(s => new AfterInstall(s), StateConstants.InstallActions.DoingRepair));
             Assert.False(Skips(s => new AfterInstall(s), StateConstants.InstallActions.DoingUpgrade));
             Assert.False(Skips(s => new DoModify(s), StateConstants.InstallActions.DoingModify));
+            // The feature page skips itself when its host page is marked donotshow in the sequence.
+            Hashtable preset = State(StateConstants.InstallActions.DoingInstall);
+            preset[StateConstants.FORMS_DO_NOT_SHOW] = new List<string> { "MultiDirFeatureForm" };
+            new IxtaVan.NextGen.FeatureForm(preset);
+            Assert.True(preset.ContainsKey(StateConstants.SKIPTHISFORM));
         }
 
         bool Skips(Func<Hashtable, object> step, StateConstants.InstallActions action)

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Forms.Integration;
 using System.Windows.Input;
@@ -66,10 +68,23 @@ namespace NGConfigurator.View
             selectedNode = e.NewValue as FeaturePluginModel;
             FeaturePlugin plugin = selectedNode == null ? null : GetPluginDetails(selectedNode, null);
             pluginHost.Content = null;
-            configureButton.IsEnabled = plugin != null;
+            // A plug-in that does not allow configuration (IWWFeature.ConfigurationAllowed, read after Initialize) keeps Configure off.
+            configureButton.IsEnabled = plugin != null && !(plugin.ClassObject is IWWPluginInterfaces.IWWFeature && !((IWWPluginInterfaces.IWWFeature)plugin.ClassObject).ConfigurationAllowed);
+            // The status list shows the selected feature's messages, as the trace listener adds them.
+            ConfiguratorListViewModel shown = new ConfiguratorListViewModel();
+            shown.m_ConfiguratorListModelList = (ObservableCollection<ConfiguratorListModel>)listBox.ItemsSource;
+            shown.m_ConfiguratorListModelList.Clear();
             if (plugin == null)
             {
                 return;
+            }
+            foreach (MessageObject mo in m_MessageObjectCollection.ToArray())
+            {
+                if (string.Equals(mo.ProductName, plugin.ProductName, StringComparison.OrdinalIgnoreCase)
+                    && string.Equals(mo.FeatureName, plugin.FeatureNameForDisplay, StringComparison.OrdinalIgnoreCase))
+                {
+                    shown.AddItemsToList(new ListBoxItemObject(mo.ShortMessage, mo));
+                }
             }
             // A control plug-in is shown in place; a form plug-in opens with Configure.
             if (plugin.ClassObject is UIElement && !(plugin.ClassObject is Window))
@@ -79,6 +94,11 @@ namespace NGConfigurator.View
             else if (plugin.ClassObject is System.Windows.Forms.Control && !(plugin.ClassObject is System.Windows.Forms.Form))
             {
                 pluginHost.Content = new WindowsFormsHost { Child = (System.Windows.Forms.Control)plugin.ClassObject };
+            }
+            else if (!(plugin.ClassObject is Window) && !(plugin.ClassObject is System.Windows.Forms.Form))
+            {
+                // A property grid plug-in (registry type "propertygrid") is a plain class: its properties are edited in a grid.
+                pluginHost.Content = new WindowsFormsHost { Child = new System.Windows.Forms.PropertyGrid { SelectedObject = plugin.ClassObject } };
             }
         }
 

@@ -58,6 +58,11 @@ namespace IxtaVan.NextGen
         public FeatureForm(Hashtable _props)
         {
             props = _props;
+            // As on the quick pick verify page: costs, titles and required features are complete
+            // before the page reads them.
+            CollectFeatureData collectFeatureData = props[StateConstants.FEATUREDATACOLLECTOR] as CollectFeatureData;
+            if (collectFeatureData.NeedToWait)
+                collectFeatureData.EndCollectingMsiFeatureData();
             Feats = props[StateConstants.LISTFEATURENODES] as FeatureCollection;
             m_TempProgramFiles = props[StateConstants.MAININSTALLFOLDER] as string;
             if (string.IsNullOrEmpty(m_TempProgramFiles))
@@ -66,9 +71,9 @@ namespace IxtaVan.NextGen
             if (OriginalInstalledFeatureList == null)
                 OriginalInstalledFeatureList = MarkInstalledFeatures();
 
-            // With DoNotShow set the page keeps the preset choice and is skipped, unless a Back
-            // during modify asked for it again (DONTSHOWFEATUREFORM true).
-            if (CommonUtil.IsDoNotShowSet(props, StateConstants.FEATUREFORM) && !(props[StateConstants.DONTSHOWFEATUREFORM] is bool && (bool)props[StateConstants.DONTSHOWFEATUREFORM]))
+            // With DoNotShow set for the hosting page the preset choice is kept and the page is
+            // skipped, unless a Back during modify asked for it again (DONTSHOWFEATUREFORM true).
+            if (CommonUtil.IsDoNotShowSet(props, "MultiDirFeatureForm") && !(props[StateConstants.DONTSHOWFEATUREFORM] is bool && (bool)props[StateConstants.DONTSHOWFEATUREFORM]))
             {
                 InitialiseSelection();
                 StoreSelection();

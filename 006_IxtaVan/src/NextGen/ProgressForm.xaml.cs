@@ -37,6 +37,12 @@ namespace IxtaVan.NextGen
                 props[StateConstants.SKIPTHISFORM] = 1;
                 return;
             }
+            // As in NGProgressForm: the installer log, and the feature data complete before the
+            // install starts.
+            ReportErrors.SetupMsiLogging(props[StateConstants.INSTALLINFODIR] as string);
+            CollectFeatureData collector = props[StateConstants.FEATUREDATACOLLECTOR] as CollectFeatureData;
+            if (collector.NeedToWait)
+                collector.EndCollectingMsiFeatureData();
             LocalizedStrings lss = props[StateConstants.LOCALIZECLASS] as LocalizedStrings;
             if (lss != null)
                 this.Title = lss.LocalizedFormTitle;

@@ -306,8 +306,9 @@ namespace IxtaVan
                     }
                 }
                 // Blocks until the dispatcher is shut down; only the Closed handler above requests
-                // that.
-                System.Windows.Threading.Dispatcher.Run();
+                // that, so the loop runs only when the form was shown.
+                if (!silentInstall && !bMinGuiInstall)
+                    System.Windows.Threading.Dispatcher.Run();
             }
             catch (Exception ex)
             {
