@@ -45,7 +45,8 @@ namespace InstallCore.Tests
             Directory.CreateDirectory(Path.Combine("ArchestrA", "Install", Product));
             if (Path.DirectorySeparatorChar == '/')
             {
-                System.Diagnostics.Process.Start("ln", "-sfn ArchestrA/Install 'ArchestrA\\Install'").WaitForExit();
+                // A folder of that name left by an earlier test gives way to the link.
+                System.Diagnostics.Process.Start("sh", "-c \"[ -L 'ArchestrA\\Install' ] || { rm -rf 'ArchestrA\\Install'; ln -s ArchestrA/Install 'ArchestrA\\Install'; }\"").WaitForExit();
             }
             WriteSetupXml(Step);
         }
