@@ -76,9 +76,9 @@ namespace PreRequisite
                 else
                 {
                     Trace.WriteLine("Setting the exit code to 0 as CheckOnlyNegativePrerequisites is true and negative prerequisite are not met");
-                    if (objPrerequistesWrapper.IniInitializationFailed == true)
+                    if (objPrerequistesWrapper.IniInitializationFailed == true || objPrerequistesWrapper.StoppedAtOSWarning == true)
                     {
-                        Trace.WriteLine("Setting the exit code to 1 as IniInitializationFailed", TraceEventType.Error.ToString());
+                        Trace.WriteLine("Setting the exit code to 1 as IniInitializationFailed or stopped at the OS warning", TraceEventType.Error.ToString());
                         exitCode = objPrerequistesWrapper.m_nAppReturnValue = 1;
                     }
                     else

@@ -32,6 +32,7 @@ namespace PreRequisite.ViewModel
 		 public string m_sNegativeMsg = string.Empty;
 		 private bool m_bCheckOnlyNegativePrerequisites = false;
 		 private bool m_bIniInitializationFailed = false;
+		 private bool m_bStoppedAtOSWarning = false;
 		 private string m_sOwnerGuid = string.Empty;
 		 private string m_sCulture = Constants.DEFAULT_LANGUAGE;
 
@@ -88,6 +89,18 @@ namespace PreRequisite.ViewModel
 			 get
 			 {
 				 return m_bIniInitializationFailed;
+			 }
+		 }
+
+		 /// <summary>
+		 /// True once the run stopped at the unsupported-OS warning (cancelled, or silent below
+		 /// the listed versions).
+		 /// </summary>
+		 public bool StoppedAtOSWarning
+		 {
+			 get
+			 {
+				 return m_bStoppedAtOSWarning;
 			 }
 		 }
 
@@ -295,6 +308,7 @@ namespace PreRequisite.ViewModel
             // warning the user may override.
             if(!IsOSSupportedToContinue())
 			{
+				m_bStoppedAtOSWarning = true;
 				return false;
 			}
 			// The summary message is only raised when launched from setup. In standalone mode the
@@ -329,7 +343,8 @@ namespace PreRequisite.ViewModel
 		 private void PrepareAndDisplayMessage()
 		 {
 			  string sMsg = string.Empty;
-			  if (!string.IsNullOrWhiteSpace(m_sPositiveMsg))
+			  // A /negative run decides on the negative prerequisites only, so only their message is shown.
+			  if (!m_bCheckOnlyNegativePrerequisites && !string.IsNullOrWhiteSpace(m_sPositiveMsg))
 			  {
 					sMsg += m_sPositiveMsg + Environment.NewLine;
 			  }
