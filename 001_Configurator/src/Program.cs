@@ -170,5 +170,16 @@ namespace Configurator
                 }
             }
         }
+
+        /// <summary>
+        /// The window's Configure for a plug-in shown in the property grid or as a control: its
+        /// Configure method, called as a response file's Method.Product.Feature.Configure line calls it.
+        /// </summary>
+        internal static void ConfigurePlugin(string product, string feature, object plugin)
+        {
+            ListDictionary responses = new ListDictionary();
+            responses.Add("Method." + product + "." + feature + ".Configure", 1);
+            SetResponses(responses, product, feature, plugin);
+        }
     }
 }

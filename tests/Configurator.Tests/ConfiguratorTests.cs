@@ -96,6 +96,18 @@ public class ConfiguratorTests : IDisposable
     }
 
     [Fact]
+    public void ConfigureOfTheWindowRunsTheConfigureOfAGridPlugin()
+    {
+        string data = Path.Combine(dir, "data");
+        var sample = new SamplePlugin.SampleFeature { DataFolder = data };
+
+        Program.ConfigurePlugin("SampleProduct", "SampleFeature", sample);
+
+        Assert.True(Directory.Exists(data));
+        Assert.Equal("configured", sample.GetAttribute("status"));
+    }
+
+    [Fact]
     public void PluginMessageIsReadAsAStatusMessage()
     {
         string xml = new IWWPluginInterfaces.CreateMessage("P", "F").CreateXmlMessage("u", null, "20260102131415", "done", "Configure", "Error");

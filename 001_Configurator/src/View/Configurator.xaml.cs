@@ -112,6 +112,8 @@ namespace NGConfigurator.View
             NativeMethods.DisableX(this);
             if (plugin.ClassObject is Window)
             {
+                ((Window)plugin.ClassObject).Closing -= PluginWindow_Closing;
+                ((Window)plugin.ClassObject).Closing += PluginWindow_Closing;
                 ((Window)plugin.ClassObject).Owner = this;
                 ((Window)plugin.ClassObject).ShowDialog();
             }
@@ -119,9 +121,22 @@ namespace NGConfigurator.View
             {
                 ((System.Windows.Forms.Form)plugin.ClassObject).ShowDialog();
             }
+            else
+            {
+                global::Configurator.Program.ConfigurePlugin(plugin.ProductName, plugin.NameOfMsiFeature, plugin.ClassObject);
+            }
             NativeMethods.EnableX(this);
             selectedNode.IconValue = (int)plugin.FeatureStatus;
             viewModel.UpdateParentImage();
+        }
+
+        /// <summary>
+        /// A window plug-in is hidden, not closed, when the user closes it, so Configure can show it again.
+        /// </summary>
+        private void PluginWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = true;
+            ((Window)sender).Hide();
         }
 
         private void Messages_Click(object sender, RoutedEventArgs e)
