@@ -58,13 +58,13 @@ namespace InstallCore.Tests
             Directory.Delete(dir, true);
         }
 
-        void WriteSetupXml(string attendedForm, string checkForUpgrades = "off")
+        void WriteSetupXml(string attendedForm, string checkForUpgrades = "off", string productRef = "")
         {
             File.WriteAllText(setupXml, "<mainproduct name='Demo' id='" + Product + "' upgradeid='{5A1E0000-0000-0000-0000-000000000003}' buildversion='1.0' checkforupgrades='" + checkForUpgrades + "'>" +
                 "<options installprereqswithproducts='true' />" +
                 "<minguiresponsefilevalues><minguiresponsefilevalue name='TestStep.Mode' value='quiet' /></minguiresponsefilevalues>" +
                 "<features><feature id='Core' guid='" + Msi + "' defaultdesc='Core' /></features>" +
-                "<products><product guid='" + Msi + "' msipath='core.msi' /></products>" +
+                "<products><product guid='" + Msi + "' msipath='core.msi' />" + productRef + "</products>" +
                 "<forms>" + attendedForm + "</forms>" +
                 "<silentforms>" + Step + "<form type='InstallCore.Tests.TestStep' module='InstallCore.Tests.dll' productguids='" + Msi + "' donotshow='true' /></silentforms>" +
                 "<maintforms>" + Step + "</maintforms>" +
@@ -99,6 +99,7 @@ namespace InstallCore.Tests
             Assert.Equal(Msi, custom.Value);
             Assert.True(CommonUtil.IsDoNotShowSet(state, "TestStep"));
             Assert.Equal(0, state[StateConstants.FORM_Ix]);
+            Assert.Equal("false", state[StateConstants.BACK]);
             Assert.Equal(dir, ((ManageInstallProperties)state[StateConstants.INSTALLPROPERTYMANAGER]).GetInstallProperty("Install.CurrentXmlFolder"));
         }
 
@@ -120,6 +121,8 @@ namespace InstallCore.Tests
         [Fact]
         public void InstalledProductStartsMaintenance()
         {
+            // Read as an install, a reference without location throws; maintenance reads the owner's cached copy.
+            WriteSetupXml(Step, "off", "<productref guid='{5A1E0000-0000-0000-0000-000000000006}' ownerguid='{5A1E0000-0000-0000-0000-000000000007}' />");
             File.WriteAllText(WindowsInstaller.StandInStore.FilePath, "<Products><Product Code='" + Msi + "' Name='Core' Version='1.0' /></Products>");
 
             Hashtable state = Start("/xml=" + setupXml);
@@ -188,6 +191,23 @@ namespace InstallCore.Tests
             Assert.Equal(1, state[StateConstants.FORM_Ix]);
             Assert.Equal(StateConstants.InstallActions.DoingModify, state[StateConstants.INSTALLACTION]);
             Assert.Equal("maintforms", state[StateConstants.FORM_SEQUENCE_TO_FOLLOW]);
+        }
+
+        [Fact]
+        public void RebootEntriesWithoutSavedStateDoNotResume()
+        {
+            File.WriteAllText(WindowsInstaller.StandInStore.FilePath, "<Products><Product Code='" + Msi + "' Name='Core' Version='1.0' /></Products>");
+            using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(@"Software\Galleto\Installs\" + Product))
+            {
+                rk.SetValue("RestartOnReboot", "True");
+                rk.SetValue("JumpTo", 2);
+            }
+
+            Hashtable state = Start("/xml=" + setupXml);
+
+            Assert.False(state.ContainsKey(StateConstants.RESTARTEDONREBOOT));
+            Assert.Equal(0, state[StateConstants.FORM_Ix]);
+            Assert.Equal(StateConstants.InstallActions.DoingModify, state[StateConstants.INSTALLACTION]);
         }
 
         [Fact]

@@ -227,7 +227,8 @@ namespace IxtaVan
                                 SetRebootEntries(this.aState, iRestartForm, this.numOfSkips, this.MainProductGuid);
                             }
                             
-                            if (!bMinGuiInstall)
+                            // A silent run was restarted, or kept from restarting, by RebootInSilent.
+                            if (!bMinGuiInstall && !(bool)aState[StateConstants.SILENTINSTALL])
                             {
                                 CommonUtil.ShutDown(aState[StateConstants.MAINPRODUCTNAME] as string, false);
                             }
@@ -285,8 +286,8 @@ namespace IxtaVan
                     else if (silentInstall && !bMinGuiInstall)
                     {
                         RebootInSilent();
-                        // Reported as accepted even when SILENTINSTALLNOREBOOT suppressed the
-                        // restart.
+                        // Reported as accepted, so the state and the reboot entries are saved; the
+                        // restart itself was RebootInSilent's to do.
                         rebootingdr = true;
                     }
                 }

@@ -225,11 +225,18 @@ namespace IxtaVan
             }
             state[StateConstants.RESPONSE_FILE_PROPERTIES] = responses;
             state[StateConstants.FORM_Ix] = 0;
-            // Without /action the action is found below from the installed products.
+            // As FormExecution leaves it after a forward step: a first form that skips itself goes on.
+            state[StateConstants.BACK] = "false";
+            // Without /action the action is found from the installed products: maintenance before
+            // XmlBasicInfo reads setup.xml for it, an upgrade below.
             bool actionGiven = state.ContainsKey(StateConstants.INSTALLACTION);
             if (!actionGiven)
             {
                 state[StateConstants.INSTALLACTION] = StateConstants.InstallActions.DoingInstall;
+                if (ProductOfSetupXmlInstalled(state, xdoc))
+                {
+                    state[StateConstants.INSTALLACTION] = StateConstants.InstallActions.DoingModify;
+                }
             }
 
             new XmlBasicInfo(state);
@@ -254,25 +261,17 @@ namespace IxtaVan
             serializeState.SetAppPathLocation(state[StateConstants.INSTALLINFODIR] as string);
             state[StateConstants.XML_SERIALIZESTATE] = serializeState;
 
-            if (!ResumeAfterReboot(state, serializeState) && !actionGiven)
+            if (!ResumeAfterReboot(state, serializeState) && !actionGiven && Helper.DoingInstall(state))
             {
                 CheckInstalledProducts installed = new CheckInstalledProducts(state);
-                installed.CheckForInstalledProducts();
-                if (installed.SomeAlreadyInstalled)
+                CheckInstalledProducts.UpgradeType upgrade = installed.CheckForUpgrades();
+                if (upgrade == CheckInstalledProducts.UpgradeType.Error)
                 {
-                    state[StateConstants.INSTALLACTION] = StateConstants.InstallActions.DoingModify;
+                    return false;
                 }
-                else
+                if (upgrade != CheckInstalledProducts.UpgradeType.None)
                 {
-                    CheckInstalledProducts.UpgradeType upgrade = installed.CheckForUpgrades();
-                    if (upgrade == CheckInstalledProducts.UpgradeType.Error)
-                    {
-                        return false;
-                    }
-                    if (upgrade != CheckInstalledProducts.UpgradeType.None)
-                    {
-                        state[StateConstants.INSTALLACTION] = StateConstants.InstallActions.DoingUpgrade;
-                    }
+                    state[StateConstants.INSTALLACTION] = StateConstants.InstallActions.DoingUpgrade;
                 }
             }
             Trace.WriteLine("Install action is " + state[StateConstants.INSTALLACTION], TraceEventType.Information.ToString());
@@ -291,18 +290,40 @@ namespace IxtaVan
         /// </summary>
         private static bool ResumeAfterReboot(Hashtable state, XMLHashSerialization serializeState)
         {
+            int jumpTo;
             using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(StateConstants.INSTALL_REGPATH + "\\" + state[StateConstants.MAINPRODUCTGUID]))
             {
                 if (rk == null || string.Compare(rk.GetValue("RestartOnReboot") as string, "True", StringComparison.OrdinalIgnoreCase) != 0)
                 {
                     return false;
                 }
-                state[StateConstants.FORM_Ix] = Convert.ToInt32(rk.GetValue("JumpTo", 0));
+                jumpTo = Convert.ToInt32(rk.GetValue("JumpTo", 0));
             }
+            // Reboot entries without saved state (a skipped form, a cancel) are no resume.
+            if (!serializeState.DeserializeHashTable(ref state))
+            {
+                return false;
+            }
+            state[StateConstants.FORM_Ix] = jumpTo;
             state[StateConstants.RESTARTEDONREBOOT] = true;
-            serializeState.DeserializeHashTable(ref state);
             Trace.WriteLine("Resuming after reboot at form " + state[StateConstants.FORM_Ix], TraceEventType.Information.ToString());
             return true;
+        }
+
+        /// <summary>
+        /// True when a product that setup.xml names is installed. Its programs-list entry starts
+        /// setup without /action, so this is how maintenance is found.
+        /// </summary>
+        private static bool ProductOfSetupXmlInstalled(Hashtable state, XmlDocument xdoc)
+        {
+            CheckInstalledProducts installed = new CheckInstalledProducts(state);
+            installed.ProductCodes = new List<string>();
+            foreach (XmlAttribute guid in xdoc.SelectNodes("mainproduct/products//@guid"))
+            {
+                installed.ProductCodes.Add(guid.Value);
+            }
+            installed.CheckForInstalledProducts();
+            return installed.SomeAlreadyInstalled;
         }
 
         /// <summary>
