@@ -448,6 +448,7 @@ namespace IxtaVan
 											ms.IsAnUpgradeTarget = true;
 											AnInstalledProduct newProduct = new AnInstalledProduct (productGuid, sVersion, productName, ms.MSIProductGuid, sLanguage);
 											newProduct.BuildInstalledFeatureList ();
+											AddUpgradeFeatures (mc, ms, newProduct);
 											Trace.WriteLine (ms.MSIProductGuid + " will upgrade installed version " + sVersion + " of " + productName + " for " + newUpgrade, TraceEventType.Information.ToString ());
 											Trace.WriteLine (productName + " " + sVersion + " installed features are " + newProduct.FeatureList + " and migrating feature states is " + willUpgrade, TraceEventType.Information.ToString ());
 											if (!WillBeUpgraded.Contains (newProduct))
@@ -551,6 +552,56 @@ namespace IxtaVan
 			State[StateConstants.REINSTALLMODEWITHA] = ReinstallModeFromMSI;
 			State[StateConstants.INDEPENDENT_COMPONENT_FROMMSI] = independentComponetFromMSI;
 		}
+		/// <summary>
+		/// Hands the features installed with the product being upgraded to the new packages' upgrade
+		/// features. An explicit rule (upgraderequiredfeatures) always maps a feature to the feature
+		/// and package it names; when feature states migrate, so does an upgrade rule
+		/// (upgradefeatures), and a feature without a rule is carried into this package.
+		/// </summary>
+		private void AddUpgradeFeatures (MsiCollection mc, MsiForInstall ms, AnInstalledProduct installed)
+		{
+			List<UpgradeRule> explicitRules = State [StateConstants.EXPLICITUPGRADERULES] as List<UpgradeRule>;
+			List<UpgradeRule> rules = State [StateConstants.UPGRADERULES] as List<UpgradeRule>;
+			foreach (string feature in installed)
+			{
+				UpgradeRule rule = FindUpgradeRule (explicitRules, feature, installed.IPGuid);
+				if (rule == null && ms.MigratingFeatureStates)
+				{
+					rule = FindUpgradeRule (rules, feature, installed.IPGuid);
+				}
+				if (rule != null)
+				{
+					if (rule.NewProductGuidToUse != null && mc.Contains (rule.NewProductGuidToUse))
+					{
+						mc.GetMsiByGuid (rule.NewProductGuidToUse).AddUpgradeFeature (rule.NewFeatureNameToUse);
+					}
+				}
+				else if (ms.MigratingFeatureStates)
+				{
+					ms.AddUpgradeFeature (feature);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The first rule for this feature of this installed product, or null (the lists may hold
+		/// null entries).
+		/// </summary>
+		private static UpgradeRule FindUpgradeRule (List<UpgradeRule> rules, string feature, string productGuid)
+		{
+			if (rules != null)
+			{
+				foreach (UpgradeRule rule in rules)
+				{
+					if (rule != null && rule.ContainsRule (feature, productGuid))
+					{
+						return rule;
+					}
+				}
+			}
+			return null;
+		}
+
 		/// <summary>
 		/// The form list wins when present. Otherwise each quick-pick name maps to
 		/// FeatureParent.FeatureName of the first feature whose QPParent equals it, so quick picks

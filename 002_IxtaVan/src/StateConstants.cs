@@ -278,6 +278,7 @@ namespace IxtaVan
         public static string CHECKFORUPGRADES = @"checkforupgrades";
 
         public static string FORMS_DO_NOT_SHOW = @"formsdonotshow";
+        public static string MULTIDIR_FEATUREFORM = @"MultiDirFeatureForm";
 
         // To Mark the installed features in quick picks form
         public static string MARK_INSTALLED_FEATURES_IN_QUICKPICKSFORM = @"markinstalledfeaturesinquickpicksform";

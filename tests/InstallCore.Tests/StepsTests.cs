@@ -110,6 +110,20 @@ namespace InstallCore.Tests
         }
 
         [Fact]
+        public void SilentFeaturePageTakesParentDotFeatureEntries()
+        {
+            Hashtable state = State(StateConstants.InstallActions.DoingInstall, Product);
+            var feats = (FeatureCollection)state[StateConstants.LISTFEATURENODES];
+            foreach (string name in new[] { "Core", "Extra", "Tools" })
+                feats.AddFeature(new FeatureNode(name, "Suite", null, Product, null, null));
+
+            var page = new IxtaVan.NextGen.FeatureForm(state) { SFeatureList = "Suite.Extra,Suite.Tools", SExcludeFeatureList = "Suite.Tools" };
+            Assert.True(page.SilentCall());
+
+            Assert.Equal(new ArrayList { "Extra" }, ((SortedList<string, ArrayList>)state[StateConstants.FEATURESADDEDPERMSI])[Product]);
+        }
+
+        [Fact]
         public void UninstallRemovesTheProductAndItsProgramsEntry()
         {
             Installed(Product);

@@ -31,10 +31,10 @@ namespace IxtaVan.NextGen
         public bool bFormClosing;
         public FeatureCollection OriginalInstalledFeatureList;
 
-        /// <summary>Silent: comma separated features to install, or ALL.</summary>
+        /// <summary>Silent: comma separated features (Feature or Parent.Feature) to install, or ALL.</summary>
         public string SFeatureList { get; set; }
 
-        /// <summary>Silent: comma separated features not to install.</summary>
+        /// <summary>Silent: comma separated features (Feature or Parent.Feature) not to install.</summary>
         public string SExcludeFeatureList { get; set; }
 
         /// <summary>Silent: the main install folder.</summary>
@@ -198,14 +198,23 @@ namespace IxtaVan.NextGen
             foreach (FeatureNode fn in Feats)
             {
                 if (include.Count > 0 && !include.Contains("ALL"))
-                    fn.SelectedState = include.Contains(fn.FeatureName.ToUpperInvariant()) ? FeatureNode.SelectedStates.CheckedForInstall : FeatureNode.SelectedStates.NotCheckedForInstall;
+                    fn.SelectedState = Listed(include, fn) ? FeatureNode.SelectedStates.CheckedForInstall : FeatureNode.SelectedStates.NotCheckedForInstall;
                 else if (include.Contains("ALL"))
                     fn.SelectedState = FeatureNode.SelectedStates.CheckedForInstall;
-                if (exclude.Contains(fn.FeatureName.ToUpperInvariant()) || fn.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq))
+                if (Listed(exclude, fn) || fn.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq))
                     fn.SelectedState = FeatureNode.SelectedStates.NotCheckedForInstall;
             }
             StoreSelection();
             return true;
+        }
+
+        /// <summary>
+        /// True when the list names the feature alone or as Parent.Feature (the form
+        /// CheckInstalledProducts reads from FeatureForm.SFeatureList).
+        /// </summary>
+        private static bool Listed(List<string> names, FeatureNode fn)
+        {
+            return names.Contains(fn.FeatureName.ToUpperInvariant()) || names.Contains((fn.FeatureParent + "." + fn.FeatureName).ToUpperInvariant());
         }
 
         private static List<string> Split(string list)

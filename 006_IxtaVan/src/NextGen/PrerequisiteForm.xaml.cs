@@ -2073,7 +2073,7 @@ namespace IxtaVan.NextGen
             {
                 // Going back during modify marks the feature form to be shown even if DoNotShow
                 // applies to it, so the selection can be changed.
-                if (CommonUtil.IsDoNotShowSet(props, StateConstants.FEATUREFORM))
+                if (CommonUtil.IsDoNotShowSet(props, StateConstants.MULTIDIR_FEATUREFORM))
                 {
                     props[StateConstants.DONTSHOWFEATUREFORM] = true;
                 }

@@ -7,19 +7,22 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 using QUAVIRA.MSI;
 
 namespace IxtaVan.NextGen
 {
     /// <summary>
-    /// The plain progress page. The engine shows it in place of NGProgressForm in silent runs and
-    /// when there are no slideshow images; NGProgressForm uses its install methods.
+    /// The plain progress page. The engine shows it in place of NGProgressForm in silent and
+    /// minimal-GUI runs and when there are no slideshow images; NGProgressForm uses its install
+    /// methods.
     /// </summary>
     public partial class ProgressForm : Window
     {
         private Hashtable props;
         private BackgroundWorker InstallWorker = new BackgroundWorker();
         private MsiResult lastResult;
+        private MinGuiForm minGuiForm;
 
         public ProgressForm()
         {
@@ -65,17 +68,43 @@ namespace IxtaVan.NextGen
         }
 
         /// <summary>
-        /// Silent run: installs on this thread and does the same follow-up work as on screen.
-        /// A cancelled install gives false.
+        /// Silent run: installs on this thread (in a minimal-GUI run on the worker, behind the
+        /// MinGuiForm window) and does the same follow-up work as on screen. A cancelled install
+        /// gives false.
         /// </summary>
         public bool? SilentCall()
         {
             CreateInstalledFeatureListForConfigurator();
             CreateAfterInstallProgramsList();
             DoWorkEventArgs args = new DoWorkEventArgs(null);
-            DoInstalls(null, args);
+            minGuiForm = props[StateConstants.MINGUIINSTANCE] as MinGuiForm;
+            if (minGuiForm != null)
+                InstallBehindMinGui(args);
+            else
+                DoInstalls(null, args);
             Complete(args.Result as MsiResult);
             return !IsCanceled(lastResult);
+        }
+
+        /// <summary>
+        /// Minimal GUI, as NGProgressForm does: the install runs on a worker whose reports feed
+        /// the MinGuiForm window (SetProgress), its label shows the product name, and this
+        /// thread's dispatcher runs until the install ends, so the window is drawn and updated.
+        /// </summary>
+        private void InstallBehindMinGui(DoWorkEventArgs args)
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            DispatcherFrame frame = new DispatcherFrame();
+            worker.DoWork += new DoWorkEventHandler(DoInstalls);
+            worker.ProgressChanged += new ProgressChangedEventHandler(SetProgress);
+            worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((s, e) =>
+            {
+                args.Result = e.Result;
+                frame.Continue = false;
+            });
+            minGuiForm.UpdateLabel(props[StateConstants.MAINPRODUCTNAME] as string);
+            worker.RunWorkerAsync();
+            Dispatcher.PushFrame(frame);
         }
 
         private static bool IsCanceled(MsiResult res)
@@ -108,10 +137,18 @@ namespace IxtaVan.NextGen
         private void SetProgress(object sender, ProgressChangedEventArgs ee)
         {
             if (ee.ProgressPercentage > 0)
+            {
                 PBar.Value = ee.ProgressPercentage;
+                if (minGuiForm != null)
+                    minGuiForm.UpdateProgressBar(ee.ProgressPercentage);
+            }
             string text = ee.UserState as string;
             if (text != null)
+            {
                 ProgressText.Text = text;
+                if (minGuiForm != null)
+                    minGuiForm.UpdateProgressLabel(text);
+            }
         }
 
         /// <summary>
