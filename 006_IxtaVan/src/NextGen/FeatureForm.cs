@@ -73,7 +73,7 @@ namespace IxtaVan.NextGen
 
             // With DoNotShow set for the hosting page the preset choice is kept and the page is
             // skipped, unless a Back during modify asked for it again (DONTSHOWFEATUREFORM true).
-            if (CommonUtil.IsDoNotShowSet(props, "MultiDirFeatureForm") && !(props[StateConstants.DONTSHOWFEATUREFORM] is bool && (bool)props[StateConstants.DONTSHOWFEATUREFORM]))
+            if (CommonUtil.IsDoNotShowSet(props, StateConstants.MULTIDIR_FEATUREFORM) && !(props[StateConstants.DONTSHOWFEATUREFORM] is bool && (bool)props[StateConstants.DONTSHOWFEATUREFORM]))
             {
                 InitialiseSelection();
                 StoreSelection();
