@@ -87,7 +87,7 @@ namespace InstallCore.Tests
             string oldPackage = Write("old.msi",
                 "<Package><Property Property=\"ProductCode\" Value=\"" + oldCode + "\"/><Property Property=\"ProductName\" Value=\"Old\"/>" +
                 "<Property Property=\"ProductVersion\" Value=\"1.0.0\"/><Property Property=\"UpgradeCode\" Value=\"" + upgradeCode + "\"/>" +
-                "<Feature Feature=\"Core\" Level=\"1\"/></Package>");
+                "<Feature Feature=\"Core\" Level=\"1\"/><Feature Feature=\"Extra\" Level=\"1\"/></Package>");
             string newPackage = Write("new.msi",
                 "<Package><Property Property=\"ProductCode\" Value=\"" + newCode + "\"/>" +
                 "<Upgrade UpgradeCode=\"" + upgradeCode + "\" VersionMin=\"1.0.0\" VersionMax=\"2.0.0\" Attributes=\"257\"/></Package>");
@@ -101,6 +101,8 @@ namespace InstallCore.Tests
             state[StateConstants.LISTMSIS] = msis;
             state[StateConstants.LISTFEATURENODES] = new FeatureCollection();
             state[StateConstants.SILENTINSTALL] = false;
+            // Extra of the old product becomes Plus of the new one; Core is carried as it is.
+            state[StateConstants.UPGRADERULES] = new List<UpgradeRule> { new UpgradeRule("Extra", oldCode, "Plus", newCode) };
             var properties = new ManageInstallProperties(state);
             state[StateConstants.INSTALLPROPERTYMANAGER] = properties;
 
@@ -109,38 +111,6 @@ namespace InstallCore.Tests
             Assert.True(msi.IsAnUpgradeTarget);
             Assert.True(msi.MigratingFeatureStates);
             Assert.Single((List<AnInstalledProduct>)state[StateConstants.PRODUCTSBEINGUPGRADED]);
-        }
-
-        [Fact]
-        public void UpgradeHandsTheInstalledFeaturesToTheNewPackage()
-        {
-            WindowsInstaller.StandInStore.FilePath = Path.Combine(dir, "store.xml");
-            WW.MSI.Installer.EnableLog(WW.MSI.InstallLogMode.Everything, null, WW.MSI.InstallLogAttributes.FlushEachLine);
-            WW.MSI.Installer.SetExternalUIRecord(null, 0, IntPtr.Zero, IntPtr.Zero);
-            const string upgradeCode = "{11111111-0000-0000-0000-000000000002}";
-            const string oldCode = "{22222222-0000-0000-0000-000000000003}";
-            const string newCode = "{22222222-0000-0000-0000-000000000004}";
-            string oldPackage = Write("old.msi",
-                "<Package><Property Property=\"ProductCode\" Value=\"" + oldCode + "\"/><Property Property=\"ProductVersion\" Value=\"1.0.0\"/>" +
-                "<Property Property=\"UpgradeCode\" Value=\"" + upgradeCode + "\"/><Feature Feature=\"Core\" Level=\"1\"/><Feature Feature=\"Extra\" Level=\"1\"/></Package>");
-            string newPackage = Write("new.msi",
-                "<Package><Property Property=\"ProductCode\" Value=\"" + newCode + "\"/><Upgrade UpgradeCode=\"" + upgradeCode + "\" VersionMin=\"1.0.0\" VersionMax=\"2.0.0\" Attributes=\"257\"/></Package>");
-            Assert.Equal(0u, new WW.MSI.Package(oldPackage).Install(string.Empty));
-            var msi = new MsiForInstall(newCode, newPackage, "INSTALLDIR", dir, string.Empty, 1, null, false, null, false);
-            var msis = new MsiCollection();
-            msis.AddOne(msi);
-            var state = new Hashtable
-            {
-                { StateConstants.CHECKFORUPGRADES, "on" },
-                { StateConstants.LISTMSIS, msis },
-                { StateConstants.LISTFEATURENODES, new FeatureCollection() },
-                { StateConstants.SILENTINSTALL, false },
-                // Extra of the old product becomes Plus of the new one; Core is carried as it is.
-                { StateConstants.UPGRADERULES, new List<UpgradeRule> { new UpgradeRule("Extra", oldCode, "Plus", newCode) } },
-            };
-            state[StateConstants.INSTALLPROPERTYMANAGER] = new ManageInstallProperties(state);
-
-            Assert.Equal(CheckInstalledProducts.UpgradeType.AllMsis, new CheckInstalledProducts(state).CheckForUpgrades());
             var features = new List<string>(msi.GetUpgradeFeatureList().Split(','));
             features.Sort();
             Assert.Equal(new List<string> { "Core", "Plus" }, features);
