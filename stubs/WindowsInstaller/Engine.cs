@@ -79,8 +79,47 @@ namespace WindowsInstaller
                             new XAttribute("State", Absent))));
                     doc.Root.Add(product);
                 }
-                return (uint)Apply(doc, product, pkg, ParseCommandLine(commandLine), fresh);
+                int result = Apply(doc, product, pkg, ParseCommandLine(commandLine), fresh);
+                if (result == 0 && fresh)
+                {
+                    RemoveExistingProducts(doc, pkg, code);
+                }
+                return (uint)result;
             }
+        }
+
+        /// <summary>RemoveExistingProducts: a new product removes the installed products its Upgrade rows find
+        /// (not those marked detect-only, attribute 2).</summary>
+        static void RemoveExistingProducts(XDocument doc, PackageFile pkg, string code)
+        {
+            foreach (XElement row in pkg.Rows("Upgrade"))
+            {
+                int attributes = new RecordData(null, (string)row.Attribute("Attributes")).GetInteger(1);
+                if ((attributes & 2) != 0) continue;
+                var found = doc.Root.Elements("Product")
+                    .Where(p => !StandInStore.Same((string)p.Attribute("Code"), code))
+                    .Where(p => StandInStore.Same((string)p.Attribute("UpgradeCode"), (string)row.Attribute("UpgradeCode")))
+                    .Where(p => InRange((string)p.Attribute("Version"), (string)row.Attribute("VersionMin"), (attributes & 256) != 0, 1)
+                        && InRange((string)p.Attribute("Version"), (string)row.Attribute("VersionMax"), (attributes & 512) != 0, -1))
+                    .ToList();
+                foreach (XElement old in found)
+                {
+                    old.Remove();
+                    Log("Removed product " + (string)old.Attribute("Code") + " (upgraded by " + code + ")");
+                }
+            }
+            StandInStore.Save(doc);
+        }
+
+        /// <summary>Whether a version lies on the side of a bound (1: above a minimum, -1: below a maximum); an empty bound is open.</summary>
+        static bool InRange(string version, string bound, bool inclusive, int side)
+        {
+            if (string.IsNullOrEmpty(bound)) return true;
+            Version v, b;
+            if (!Version.TryParse(version, out v) || !Version.TryParse(bound, out b)) return false;
+            // The installer compares major.minor.build; a missing field counts as 0.
+            int c = new Version(v.Major, v.Minor, Math.Max(v.Build, 0)).CompareTo(new Version(b.Major, b.Minor, Math.Max(b.Build, 0))) * side;
+            return c > 0 || (inclusive && c == 0);
         }
 
         /// <summary>MsiConfigureProduct: Default applies ADDLOCAL/REMOVE, Local adds every feature, Absent removes.</summary>
