@@ -52,10 +52,10 @@ namespace Configurator.Common
                 {
                     if (s != "") 
                     {
-                        // Splits on every '='. "P.F.X=a=b" gives three parts and is logged as
-                        // invalid. Keys are trimmed and values are not. A repeated key makes
+                        // Splits on the first '=' only, so "P.F.X=a=b" gives the value "a=b".
+                        // Keys are trimmed and values are not. A repeated key makes
                         // ListDictionary.Add throw.
-                        string[] pair = s.Split(splitter);
+                        string[] pair = s.Split(splitter, 2);
                         if (pair.Length == 2) 
                         {
                             ld.Add(pair[0].Trim(), pair[1]);
