@@ -105,9 +105,9 @@ namespace Configurator.Common
            // Ok let's write out the command line help.
 
            int chars2write = 0;
+           AttachConsole(-1);
            // -11 is STD_OUTPUT_HOLE, the standard output handle.
            IntPtr hConsole = GetStdHandle( -11 ); 
-           AttachConsole(-1);
 
            string cwd = Directory.GetCurrentDirectory();
 
@@ -121,7 +121,7 @@ namespace Configurator.Common
            // Steps back one console row for each full window width that the echoed directory
            // prompt wrapped over. For example, a 250-character path in a window whose Right edge
            // is 119 moves back 2 rows, leaving fillLen at 12.
-           while (fillLen > screenInfo.srWindow.Right)
+           while (screenInfo.srWindow.Right > 0 && fillLen > screenInfo.srWindow.Right)
            {
                fillCoord.Y--;
                fillLen -= screenInfo.srWindow.Right;
