@@ -119,8 +119,12 @@ namespace Configurator.Core
 					// features in other products.
 					fp.PluginList = pfp;
 					// fi is null if the class object was never created or does not implement
-					// SYTERELFeature; then fi.LoadFeature throws and stops the whole loop.
+					// SYTERELFeature; then the plugin is skipped and the loop goes on.
 					fi = (fp.ClassObject as SYTERELPluginInterfaces.SYTERELFeature);
+					if (fi == null) {
+						Trace.WriteLine("No SYTERELFeature instance for " + fp.ProductName + " " + fp.NameOfMsiFeature);
+						continue;
+					}
 					AsyncLoadFeature als = new AsyncLoadFeature(fi.LoadFeature, fp.ProductName, fp.NameOfMsiFeature);
 
 					Trace.WriteLine("Calling LoadFeature for " + fp.ProductName + " " + fp.NameOfMsiFeature);
