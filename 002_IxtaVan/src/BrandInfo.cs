@@ -52,7 +52,7 @@ namespace IxtaVan
                     {
                         
                             XmlAttributeCollection mainInfoAttributes = currentMainInfo.Attributes;
-                            if (mainInfoAttributes.Count > 0)
+                            if (mainInfoAttributes != null && mainInfoAttributes.Count > 0)
                                 if (mainInfoAttributes[0] != null)
                                     if (!string.IsNullOrEmpty(mainInfoAttributes[0].Value))
                                         if (!m_BrandDetails.ContainsKey(currentMainInfo.Name))
