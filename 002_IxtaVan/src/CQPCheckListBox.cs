@@ -21,8 +21,13 @@ namespace IxtaVan
             {
                 // Hiding and showing the scrollbar allows us to get back the proper behavior after
                 // manual bin commands, while not causing too much flicker
+                bool hadFocus = Focused;
                 Hide();
                 Show();
+                if (hadFocus)
+                {
+                    Focus();
+                }
             }
             base.WndProc(ref message);
         }
