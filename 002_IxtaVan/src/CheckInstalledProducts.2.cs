@@ -164,8 +164,8 @@ namespace IxtaVan
           AddFeaturesbeingUpgraded(CountMsisUpgraded);
       }
 
-      // The count is upgrade matches, not distinct packages, so a package matching several
-      // installed products can push it past CountMsisForInstall and the result becomes SomeMsis.
+      // The count is distinct packages that upgrade at least one installed product, so it is
+      // compared directly with CountMsisForInstall.
       if (CountMsisUpgraded == CountMsisForInstall)
         return UpgradeType.AllMsis;
       else
@@ -205,6 +205,7 @@ namespace IxtaVan
         // Each package found is counted before it is opened, so a package that throws is still
         // included in CountMsisForInstall.
         String path = System.IO.Path.GetFullPath(ms.PathTo);
+        bool msCounted = false;
         try
         {
           using (QUAVIRA.MSI.Database msiDB = new QUAVIRA.MSI.Database(path, QUAVIRA.MSI.Database.OpenMode.ReadOnly))
@@ -277,7 +278,11 @@ namespace IxtaVan
                         // duplicates by guid in any case.
                         if (!WillBeUpgraded.Contains(aip))
                         WillBeUpgraded.Add(aip);
-                      CountMsisUpgraded++;
+                      if (!msCounted)
+                      {
+                        CountMsisUpgraded++;
+                        msCounted = true;
+                      }
                     }
                     else
                     {
