@@ -185,7 +185,7 @@ namespace IxtaVan
             // Walks the MSI list from ms to the end. For each MSI with CheckForUpgrade set, it
             // records the IndependentComponent and REINSTALLMODE properties, then matches every
             // Upgrade table row against related products on the machine. CountMsisUpgraded rises
-            // once per matched installed product, so one MSI can add more than one, and it is set
+            // once per MSI that matches at least one installed product, and it is set
             // to -1 on an error that stops the setup.
             ReportErrors reportErrors = State[StateConstants.REPORTERRORS] as ReportErrors;
 
@@ -202,6 +202,7 @@ namespace IxtaVan
 				Trace.WriteLine ("Reading data from Upgrade table for msi " + ms.PathTo, TraceEventType.Information.ToString ());
 				// Only MSIs whose Upgrade table is actually read are counted here.
 				++CountMsisForInstall;
+				bool msiCountedAsUpgraded = false;
 				string fileToUpgrade = Path.GetFullPath (ms.PathTo);
 				try
 				{
@@ -455,9 +456,13 @@ namespace IxtaVan
 											{
 												WillBeUpgraded.Add (newProduct);
 											}
-											// This is counted for every matched installed product,
-											// even when its product code was already in the table.
-											++CountMsisUpgraded;
+											// This is counted once per MSI, on its first matched
+											// installed product.
+											if (!msiCountedAsUpgraded)
+											{
+												++CountMsisUpgraded;
+												msiCountedAsUpgraded = true;
+											}
 											// The flag is only ever cleared here, so one upgrade
 											// of a product that is not an independent component
 											// clears it for the whole run.
