@@ -514,16 +514,16 @@ namespace IxtaVan
 
         public int ExceedPrereq(int ix)
         {
-            // Indices run from 0 to Count - 2. With three entries, index 2 returns -1, and a
+            // Indices run from 0 to Count - 1. With three entries, index 3 returns -1, and a
             // negative index throws from List.
-            if (ix >= lpis.Count - 1) return -1;
+            if (ix >= lpis.Count) return -1;
 
             return lpis[ix].ExceedRequirement;
         }
 
         public string Version(int ix)
         {
-            if (ix >= lpis.Count - 1) return null;
+            if (ix >= lpis.Count) return null;
             // An empty version gives null rather than an empty string.
             if (lpis[ix].Version.Length <= 0) return null;
 
@@ -549,8 +549,8 @@ namespace IxtaVan
             while (nSize > 0)
             {
                 // The first key read is DependentFeatures1. Each pass appends the counter to the
-                // previous key name rather than to the bare prefix.
-                strFeaturePerAttb = strFeaturePerAttb + i;
+                // bare prefix.
+                strFeaturePerAttb = m_strFeatureAttibute + i;
 
                 // GetPrivateProfileString returns the number of characters copied, without the
                 // terminator. A value longer than the 1024-character buffer is cut to 1023
@@ -565,8 +565,8 @@ namespace IxtaVan
                 if (nSize == 0)
                     return strlist;
 
-                strValue1.Trim();
-                strlist.Add(strValue1);
+                string strValue = strValue1.Substring(0, nSize).Trim();
+                strlist.Add(strValue);
                 ++i;
             }
             System.Diagnostics.Trace.WriteLine("Exiting GetFeatureList...",
@@ -964,8 +964,8 @@ namespace IxtaVan
                     return strlist;
                 }
                 // The buffer starts as 1024 spaces and the native call writes a null after the
-                // value. These trims strip the trailing spaces and then that null.
-                strValue = strValue1.Trim().Trim('\0');
+                // value. Only the characters copied are kept, with surrounding spaces trimmed.
+                strValue = strValue1.Substring(0, i).Trim();
                 strlist.Add(strValue);
                 // Only the digits just appended are removed, so the builder is back to the bare
                 // prefix. For j = 10 that is two characters, leaving "X64-".
@@ -984,7 +984,7 @@ namespace IxtaVan
                         System.Diagnostics.TraceEventType.Information.ToString());
             List<string> strlist = new List<string>();
 
-            int i = 1;
+            int i = 0;
             String strValue1 = new String(' ', 1024);
             String strValue = String.Empty;
             StringBuilder strSectionNumBuilder = new StringBuilder();
