@@ -391,8 +391,7 @@ namespace IxtaVan
                         FeatureNode ExistingFN = Feats[mts.MSIFeatureName, mts.MSIGuid];
                         // A required feature with no node gets a hidden one. Every other entry,
                         // including non-required entries with no node, goes to the loop below.
-                        // That loop matches by feature name only, so same-named features of other
-                        // products also take this entry's title, comment and cost.
+                        // That loop matches by feature name and product guid.
                         if (ExistingFN == null && mts.MSIFeatureRequired)
                         {
                             var NewFN = new FeatureNode(mts.MSIFeatureName, null, null, mts.MSIGuid, null, null, false, false, null);
@@ -406,7 +405,7 @@ namespace IxtaVan
                             {
                                 if (f.MSIProdGuid != null)
                                 {
-                                    if (f.FeatureName == mts.MSIFeatureName)
+                                    if (f.FeatureName == mts.MSIFeatureName && string.Equals(f.MSIProdGuid, mts.MSIGuid, StringComparison.OrdinalIgnoreCase))
                                     {
                                         f.FeatureComment = mts.MSIFeatureComment;
                                         f.FeatureTitle = mts.MSIFeatureTitle;
