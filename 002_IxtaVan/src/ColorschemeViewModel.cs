@@ -17,10 +17,10 @@ namespace IxtaVan
     [DataContractAttribute]
     public class QPGroups
     {
-        string GroupName;
-        ArrayList GroupList;
-        string GroupDesc;
-        string GroupQuickPickItem;
+        [DataMember] string GroupName;
+        [DataMember] ArrayList GroupList;
+        [DataMember] string GroupDesc;
+        [DataMember] string GroupQuickPickItem;
         public QPGroups()
         {
         }
@@ -60,11 +60,11 @@ namespace IxtaVan
     [DataContractAttribute]
     public class QuickPickDetails
     {
-        string QuickPickName;
-        ArrayList QuickPickFeatureList;
-        string QuickPickDesc;
-        string IsProductQuickPick;
-        string QuickPickSelectedLists;
+        [DataMember] string QuickPickName;
+        [DataMember] ArrayList QuickPickFeatureList;
+        [DataMember] string QuickPickDesc;
+        [DataMember] string IsProductQuickPick;
+        [DataMember] string QuickPickSelectedLists;
         public QuickPickDetails()
         {
         }
