@@ -1159,7 +1159,7 @@ namespace IxtaVan.Core_BL
             m_bMetAllPrereqs = true;
 
             IntPtr pPrereqNamesBuffer =
-                    Marshal.AllocCoTaskMem(32767);
+                    Marshal.AllocCoTaskMem(32767 * sizeof(char));
             // A missing ini file counts as all met. A file with no sections, or a failed read,
             // counts as failure.
             if (!File.Exists(m_sIniFileName))
