@@ -15,9 +15,9 @@ namespace IxtaVan.Core_BL
             this.destination = destination;
         }
 
-        public string name;
-        public string source;
-        public string sepcialfolder;
-        public string destination;
+        [DataMember] public string name;
+        [DataMember] public string source;
+        [DataMember] public string sepcialfolder;
+        [DataMember] public string destination;
     }
 }
