@@ -134,6 +134,8 @@ namespace IxtaVan.Data_Access
                                 string checkforosdrive = string.Empty;
                                 string dependOnOS = string.Empty;
                                 XmlAttributeCollection xAttributeCollection = productnode.Attributes;
+                                if (xAttributeCollection == null)
+                                    continue;
 
 
                                 XmlNode xnodename = xAttributeCollection.GetNamedItem("name");
