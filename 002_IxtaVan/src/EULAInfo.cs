@@ -39,15 +39,15 @@ namespace IxtaVan
         }
 
         /// <summary>
-        /// None of these fields carries DataMember, so a DataContract serializer writes no values
+        /// Each of these fields carries DataMember, so a DataContract serializer writes their values
         /// for this type.
         /// </summary>
-        private string ownerguid;
-        private string displayname;
-        private string filename;
-        private string featurelist;
-        private string featureparentlist;
-        private bool defaultshoweula;
+        [DataMember] private string ownerguid;
+        [DataMember] private string displayname;
+        [DataMember] private string filename;
+        [DataMember] private string featurelist;
+        [DataMember] private string featureparentlist;
+        [DataMember] private bool defaultshoweula;
 
         /// <summary>
         /// Gets display name
