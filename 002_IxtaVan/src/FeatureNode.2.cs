@@ -184,7 +184,7 @@ namespace IxtaVan
         {
 
             Trace.WriteLine("Removing feature state " + FeatureName + " in " + MSIProdGuid + " to " + val.ToString(),TraceEventType.Information.ToString());
-            currentfeaturestate = (FeatureStates)((byte)currentfeaturestate ^ (byte)val);
+            currentfeaturestate = (FeatureStates)((byte)currentfeaturestate & ~(byte)val);
 
             return currentfeaturestate;
         }
@@ -224,6 +224,7 @@ namespace IxtaVan
             
             if (this.InstallFeaturesThatFollowThisOne != null)
             {
+                d.InstallFeaturesThatFollowThisOne = new Hashtable();
                 foreach (DictionaryEntry a in this.InstallFeaturesThatFollowThisOne)
                 {
                     if (!d.InstallFeaturesThatFollowThisOne.ContainsKey(a.Key))
