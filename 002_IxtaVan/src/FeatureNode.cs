@@ -557,7 +557,7 @@ namespace IxtaVan
 
             if (!String.IsNullOrEmpty(disallowReason))
             {
-                featureDesc.AppendFormat(disallowReason);
+                featureDesc.Append(disallowReason);
 
             }
 
