@@ -14,7 +14,7 @@ namespace IxtaVan
 
         public int GetHashCode(FeatureNode obj)
         {
-            return obj.FeatureName.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(obj.FeatureName);
         }
     }
 }
