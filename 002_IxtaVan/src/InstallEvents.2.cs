@@ -138,7 +138,7 @@ namespace IxtaVan
                     // Drops the first and last character, which assumes the value is wrapped in
                     // quotes. A value shorter than two characters throws.
                     localFeatureString = localFeatureString.Substring(1, localFeatureString.Length - 2); //Remove quotes
-                    localFeatureString = localFeatureString + "," ;  //concatenate ,for next string
+                    localFeatureString = localFeatureString + "\",\"" ;  //concatenate ,for next string
                     resultFeatureString = resultFeatureString + localFeatureString;
                     AmbersandPart = AmbersandPart.Substring(EndPos); //Exclude the feature part
                     KeywordPos = AmbersandPart.IndexOf(KeyWord);  //Check for other occurences of /feature= option
