@@ -119,13 +119,17 @@ namespace IxtaVan
                 while (idxFirst >= 0)
                 {
                     // Each collected value runs from /feature= up to the next " /". A /feature=
-                    // value with no later switch after it makes the loop stop, and that value is
-                    // not collected.
+                    // value with no later switch after it runs to the next "&&", or else to the
+                    // end of the command, less trailing spaces.
                     resCmd = resCmd.Substring(idxFirst);
                     int index = resCmd.IndexOf(" /");
                     if (index < 0)
                     {
-                        break;
+                        index = resCmd.IndexOf("&&");
+                    }
+                    if (index < 0)
+                    {
+                        index = resCmd.TrimEnd().Length;
                     }
 
                     string tmpCmd = resCmd.Substring(0, index);
@@ -718,6 +722,7 @@ namespace IxtaVan
             if (plugins == null) { return null; }          
             foreach (XmlNode eventrefnode in plugins)
             {
+                if (eventrefnode.NodeType != XmlNodeType.Element) { continue; }
                 XmlAttributeCollection eventatts = eventrefnode.Attributes;
                 XmlNode attNode = eventatts.GetNamedItem("name");
                 // One plugin with no name or no order makes the whole result null.
@@ -1038,6 +1043,7 @@ namespace IxtaVan
             XmlNode tempanevent = null;
             foreach (XmlNode eventrefnode in anevent)
             {
+                if (eventrefnode.NodeType != XmlNodeType.Element) { continue; }
                 List<PrerequisitesMap> refmap = props[StateConstants.PREREQUISITESMAP] as List<PrerequisitesMap>;
                
                 XmlAttributeCollection eventatts  = eventrefnode.Attributes;
