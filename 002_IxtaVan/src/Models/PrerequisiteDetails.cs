@@ -141,7 +141,7 @@ namespace IxtaVan.Models
             set
             {
                 prerequisiteforceexit = value;
-                OnPropertyChanged("prerequisiteforceexit");
+                OnPropertyChanged("prerequisiteForceExit");
             }
         }
 
@@ -157,7 +157,7 @@ namespace IxtaVan.Models
             set
             {
                 prerequisitefoundversion = value;
-                OnPropertyChanged("prerequisitefoundversion");
+                OnPropertyChanged("prerequisiteFoundversion");
             }
         }
 
@@ -174,7 +174,7 @@ namespace IxtaVan.Models
             set
             {
                 addfoundversiontoname = value;
-                OnPropertyChanged("addfoundversiontoname");
+                OnPropertyChanged("AddFoundVersionToName");
             }
         }
 
