@@ -14,6 +14,7 @@ namespace IxtaVan
     public class MsiToSerialize
     {
         string Msi_GUID;
+        [DataMember]
         public string MSIGuid
         {
             get
@@ -27,6 +28,7 @@ namespace IxtaVan
         }
 
         string Feature_Name;
+        [DataMember]
         public string MSIFeatureName
         {
             get
@@ -40,6 +42,7 @@ namespace IxtaVan
         }
 
         string Feature_Title;
+        [DataMember]
         public string MSIFeatureTitle
         {
             get
@@ -53,6 +56,7 @@ namespace IxtaVan
         }
         
         string Feature_Comment;
+        [DataMember]
         public string MSIFeatureComment
         {
             get
@@ -66,6 +70,7 @@ namespace IxtaVan
         }
 
         long Feature_Cost;
+        [DataMember]
         public long MSIFeatureCost
         {
             get
@@ -79,6 +84,7 @@ namespace IxtaVan
         }
 
         bool Feature_Required;
+        [DataMember]
         public bool MSIFeatureRequired
         {
             get
@@ -92,6 +98,7 @@ namespace IxtaVan
         }
 
         bool Independent_Component;
+        [DataMember]
         public bool MSIIndependentComponent
         {
             get
