@@ -72,9 +72,8 @@ namespace IxtaVan
 
             Trace.WriteLine("Transaction begun for " + name + " and returned " + msiret.ToString(), TraceEventType.Information.ToString());
 
-            // Always returns 0. The installer's result is only traced, so callers cannot detect a
-            // failed begin.
-            return 0;
+            // Returns the installer's result, so callers can detect a failed begin.
+            return (int)msiret;
         }
 
         [SecuritySafeCritical]
@@ -86,17 +85,18 @@ namespace IxtaVan
             uint msiret = 0;
             try
             {
-                // Commits or rolls back according to the value passed. Exceptions are traced, and
-                // the method still returns 0.
+                // Commits or rolls back according to the value passed. Exceptions are traced and
+                // rethrown.
                 msiret = Installer.MsiEndTransaction(value);
             }
             catch (Exception ex)
             {
                 Trace.WriteLine("End Transaction  exception " + ex.Message.ToString(), TraceEventType.Information.ToString());
+                throw;
             }
 
             Trace.WriteLine("End Transaction  returned " + msiret.ToString(), TraceEventType.Information.ToString());
-            return 0;
+            return (int)msiret;
         }
     }
 
