@@ -118,9 +118,9 @@ namespace IxtaVan
                 return;
             }
 
-            // This is a substring test, so a name already contained in a longer one (such as "A"
-            // inside "AB") is not appended.
-            if (! this.DVDFeatures.Contains(FeatureList))
+            // This compares whole comma-separated names, so only a name already in the list is
+            // not appended again.
+            if (Array.IndexOf(this.DVDFeatures.Split(','), FeatureList) < 0)
             { this.DVDFeatures = this.DVDFeatures + "," + FeatureList; }
 
 
