@@ -501,7 +501,7 @@ namespace IxtaVan
         }
 
         /// <summary>
-        /// Skipped when the parent title is already listed, unless this feature overrides. On
+        /// Skipped when the parent is already listed, unless this feature overrides. On
         /// modify, it is added only if related features were newly added, so already installed ones
         /// keep their old folders.
         /// </summary>
@@ -747,15 +747,15 @@ namespace IxtaVan
         }
 
         /// <summary>
-        /// Compares the listed FeatureTitle against this feature's FeatureParent, which is a name,
-        /// with exact case. It only finds the parent where title and name are the same.
+        /// Compares the listed FeatureName against this feature's FeatureParent, which is a name,
+        /// with exact case.
         /// </summary>
         private bool CheckIfParentIsAlreadyAdded(FeatureNode fn)
         {
             bool isThisParentAlreadyExists = false;
             foreach (FeatureNode fNode in m_customfeaturelocation)
             {
-                if (fNode.FeatureTitle == fn.FeatureParent)
+                if (fNode.FeatureName == fn.FeatureParent)
                 {
                     isThisParentAlreadyExists = true;
                     break;
