@@ -32,7 +32,8 @@ namespace IxtaVan
             // "C:\Media\Setup\setup.exe" first, then falls back to "C:\Media\setup.exe". The
             // fallback is not checked for existence.
             string setupxmlPath = Path.GetDirectoryName((props[StateConstants.XMLFILE] as string));
-            string parentpath = Directory.GetParent(setupxmlPath).ToString();
+            DirectoryInfo parentDir = Directory.GetParent(setupxmlPath);
+            string parentpath = parentDir != null ? parentDir.ToString() : setupxmlPath;
 
             // Windows runs each RunOnce value once, at the next logon of this user, and deletes it
             // before running it.
