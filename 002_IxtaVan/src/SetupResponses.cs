@@ -37,7 +37,7 @@ namespace IxtaVan
         }
 
         /// <summary>
-        /// Copies responseFile line by line, replacing every line that contains "FeatureForm." with
+        /// Copies responseFile line by line, replacing every line that contains "FeatureForm.SFeatureList" with
         /// one feature-list line. Returns 0 only when featList is empty.
         /// </summary>
         public int FormTempResponseFile(string responseFile, string featList)
@@ -66,11 +66,11 @@ namespace IxtaVan
 
                         while (tempResponse != null)
                         {
-                            // This matches anywhere in the line, including MultiDirFeatureForm and
-                            // SInstallDir lines. With featList "b,c", both
-                            // "FeatureForm.SInstallDir=X" and "FeatureForm.SFeatureList=a" become
-                            // "FeatureForm.SFeatureList=b,c".
-                            if (tempResponse.Contains("FeatureForm."))
+                            // This matches anywhere in the line, including MultiDirFeatureForm
+                            // lines. With featList "b,c", "FeatureForm.SFeatureList=a" becomes
+                            // "FeatureForm.SFeatureList=b,c", and "FeatureForm.SInstallDir=X" is
+                            // kept as is.
+                            if (tempResponse.Contains("FeatureForm.SFeatureList"))
                             {
                                 tw.WriteLine("FeatureForm.SFeatureList=" + featList);
                             }
