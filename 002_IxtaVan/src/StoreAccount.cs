@@ -336,6 +336,7 @@ namespace IxtaVan
                 // Copy the cipher text to a byte array.
                 byte[] baCipherData = new byte[blobCipherText.cbData];
                 Marshal.Copy(blobCipherText.pbData, baCipherData, 0, blobCipherText.cbData);
+                rk.SetValue("userName", baCipherData, RegistryValueKind.Binary);
 
                 // Free the cipher text data buffer.
                 Marshal.FreeHGlobal(blobCipherText.pbData);
@@ -373,6 +374,7 @@ namespace IxtaVan
                 // Copy the cipher text to a byte array.
                 byte[] baCipherData = new byte[blobPasswordCipherText.cbData];
                 Marshal.Copy(blobPasswordCipherText.pbData, baCipherData, 0, blobPasswordCipherText.cbData);
+                rk.SetValue("password", baCipherData, RegistryValueKind.Binary);
 
                 // Free the cipher text data buffer.
                 Marshal.FreeHGlobal(blobPasswordCipherText.pbData);
