@@ -94,8 +94,8 @@ namespace IxtaVan
         /// <param name="hashProps">The hash props.</param>
         public Hashtable SerializeHashTable(Hashtable hashProps)
         {
-            // All failures are logged and swallowed. A failed WriteObject can leave the file
-            // truncated or partly written, and a later load may then throw.
+            // All failures are logged and swallowed. A failed WriteObject deletes the partly
+            // written file, so a later load finds no saved state.
             try
             {
                 //Open the file stream to serialize the hashtable
@@ -140,6 +140,8 @@ namespace IxtaVan
                 catch (Exception serex)
                 {
                     Trace.WriteLine("Unexpected exception while serializing binary stream" + serex.Message + " " + serex.StackTrace, TraceEventType.Error.ToString());
+                    fs.Close();
+                    File.Delete(XMLLocation);
                 }
 
                 //Close the file stream and set the object to null
