@@ -73,9 +73,9 @@ namespace IxtaVan
 		[SuppressMessage("Microsoft.Security", "CA2122:DoNotIndirectlyExposeMethodsWithLinkDemands", Justification = "Reviewed")] 
 		private void readMsi(string fileName)
 		{
-			// Derives the package path from the setup program's path by swapping "exe" for "msi",
+			// Derives the package path from the setup program's path by swapping the ".exe" extension for ".msi",
 			// e.g. C:\setup\Product.exe becomes C:\setup\Product.msi.
-			string SearchFile = fileName.Replace("exe", "msi");
+			string SearchFile = Path.GetExtension(fileName).Equals(".exe", StringComparison.OrdinalIgnoreCase) ? Path.ChangeExtension(fileName, "msi") : fileName;
 			if (SearchFile.StartsWith(@"\"))
 			{
 				// A path starting with a backslash has each double backslash collapsed first, so
