@@ -492,9 +492,8 @@ namespace PreRequisite
 
         public int ExceedPrereq(int ix)
         {
-            // The bound excludes the last entry too, so the final prerequisite always returns -1
-            // here.
-            if (ix >= lpis.Count - 1)
+            // An index past the end of the list returns -1.
+            if (ix >= lpis.Count)
                 return -1;
             PREREQINFO pre = lpis[ix];
             return pre.ExceedRequirement;
@@ -503,8 +502,8 @@ namespace PreRequisite
 
         public string Version(int ix)
         {
-            // The same bound means the last entry returns null, as does an empty Version.
-            if (ix >= lpis.Count - 1)
+            // An index past the end of the list returns null, as does an empty Version.
+            if (ix >= lpis.Count)
                 return null;
             PREREQINFO pre = lpis[ix];
             if (pre.Version.Length <= 0)
@@ -537,9 +536,9 @@ namespace PreRequisite
                 len = GetPrivateProfileString(section, sectionWthAtt, "", finalstr, 1024, FilePath);
                 Trace.WriteLine("GetprivateProfileString for section " + section + " in File path " + FilePath + " and returned value is " + len, TraceEventType.Information.ToString());
                 if (len == 0) return featuresList;
-                string feature = finalstr.Trim();
-                // The buffer keeps stale characters and NUL padding from earlier reads, so both
-                // spaces and NULs are trimmed before use.
+                string feature = finalstr.Substring(0, len).Trim();
+                // The buffer keeps stale characters from earlier reads, so only the returned
+                // length is used, and both spaces and NULs are trimmed before use.
                 feature = feature.Trim('\0');
                 featuresList.Add(feature);
                 ++i;
@@ -595,13 +594,14 @@ namespace PreRequisite
                     if (ret <= 0)
                         return -1;
                     // An unmet prerequisite with an alternate is replaced by following its chain
-                    // of alternates until one is met or has no further alternate. A cycle of
-                    // alternates that are all unmet never ends this loop.
+                    // of alternates until one is met, has no further alternate, or names a
+                    // section already visited.
                     if (pri.GotAlternate > 0
                         && pri.MetLastRequirement <= 0) // try to check if the alternate prereqs are installed or not
                     {
                         string alternateSection = pri.Alternate;
                         PREREQINFO Alt_pri;
+                        HashSet<string> visitedSections = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { section, pri.Alternate };
                         do
                         {
                             Alt_pri = new PREREQINFO();
@@ -618,11 +618,17 @@ namespace PreRequisite
                                 ret = GetDynamicPrereqInfo(GetPrerequistePath(FilePath), alternateSection, ref Alt_pri);
                                 Trace.WriteLine("Checking DynamicPrereqinfo for section " + alternateSection + " in File path " + FilePath + " and returned value is " + ret);
                             }
+                            if (ret <= 0)
+                            {
+                                Alt_pri = pri;
+                                break;
+                            }
                             alternateSection = Alt_pri.Alternate;
                         }
-                        while (Alt_pri.GotAlternate > 0 && Alt_pri.MetLastRequirement <= 0);
+                        while (Alt_pri.GotAlternate > 0 && Alt_pri.MetLastRequirement <= 0 && visitedSections.Add(alternateSection));
 
-                        // Only the last alternate in the chain is recorded, and it is stored under
+                        // Only the last alternate in the chain (or the original prerequisite when an
+                        // alternate cannot be read) is recorded, and it is stored under
                         // the original section name, so callers see the substitute rather than the
                         // unmet prerequisite.
                         Section_Prereq[section] = Alt_pri;
