@@ -250,7 +250,7 @@ namespace PreRequisite.ViewModel
 			  const uint MAX_INI_SECTION_NAMES_SIZE = 32767;
 			  // The INI API fills this block with section names separated by '\0'; it is freed on
 			  // every path before returning, including the early exit for a missing file.
-			  IntPtr pDest = Marshal.AllocCoTaskMem((int) MAX_INI_SECTION_NAMES_SIZE);
+			  IntPtr pDest = Marshal.AllocCoTaskMem((int) MAX_INI_SECTION_NAMES_SIZE * sizeof(char));
 				  // With no INI file found at any probed path, there is nothing to check and
 				  // everything counts as met.
 				  if(!File.Exists(m_sIniFileName))
@@ -322,21 +322,24 @@ namespace PreRequisite.ViewModel
 
 		 /// <summary>
 		 /// An unmet OS section is moved into m_bOSNotMet, and m_bMetAllPrereqs is set back to
-		 /// true. This keeps the OS result out of the prerequisite result, and
+		 /// its value from before the OS check. This keeps the OS result out of the prerequisite result, and
 		 /// IsOSSupportedToContinue decides on it later.
 		 /// </summary>
 		 private void CheckOSPrequisites(string sSectionName)
 		 {
 			  string sCheckType = Constants.OS_TYPE;
+			  bool bMetBeforeOS = m_bMetAllPrereqs;
+			  m_bMetAllPrereqs = true;
 			  GetPrerequisiteSection(sSectionName, sCheckType);
 			  if (m_bMetAllPrereqs == false)
 			  {
 					m_bOSNotMet = true;
-					m_bMetAllPrereqs = true;
+					m_bMetAllPrereqs = bMetBeforeOS;
 			  }
 			  else
 			  {
 					m_bOSNotMet = false;
+					m_bMetAllPrereqs = bMetBeforeOS;
 			  }
 		 }
 
