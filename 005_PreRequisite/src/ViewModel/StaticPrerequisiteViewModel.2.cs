@@ -395,7 +395,7 @@ namespace PreRequisite.ViewModel
             String sMessage = "Launching ";
             sMessage += sCommandLine;
             Trace.WriteLine(sMessage, TraceEventType.Information.ToString());
-            uint result = 0;
+            uint result = uint.MaxValue;
 
             Utils.STARTUPINFO startupInfo = new Utils.STARTUPINFO();
             Utils.PROCESS_INFORMATION processInfo = new Utils.PROCESS_INFORMATION();
