@@ -446,7 +446,8 @@ namespace PreRequisite.ViewModel
         private int LaunchInstall(string sCommandLine)
         {
             Trace.WriteLine("Launching " + sCommandLine, TraceEventType.Information.ToString());
-            uint ret = 0;
+            // Stays non-zero when the process cannot be started, so it is read as a failure.
+            uint ret = uint.MaxValue;
 
             PreRequisite.Common.Utils.STARTUPINFO si = new PreRequisite.Common.Utils.STARTUPINFO();
             PreRequisite.Common.Utils.PROCESS_INFORMATION pi = new PreRequisite.Common.Utils.PROCESS_INFORMATION();
