@@ -111,8 +111,8 @@ namespace IxtaVan
                         if (isProg == InstallState.Default || isProg == InstallState.Local)
                         {
                             Trace.WriteLine("After Modify preparing to run " + pth + " " + prog.CommandLine, TraceEventType.Information.ToString());
-                            // A new wait dialog is made per program, and it is only hidden on the
-                            // non-configurator path.
+                            // A new wait dialog is made per program, and it is hidden on both
+                            // paths.
                             GenericWaitDialog gwd = new GenericWaitDialog(props);
                             if (!SilentInstall && prog.ShowWait)
                             {
@@ -142,6 +142,7 @@ namespace IxtaVan
                                 }
 
                                 cmdline = cmdline + " /InstallAction=" + installAction;
+                                gwd.Hide();
                                 path = pth;
                                 
                                 consolidateCmd = consolidateCmd + cmdline + "&&";
@@ -236,6 +237,7 @@ namespace IxtaVan
 
                                 installAction = ((int)props[StateConstants.INSTALLACTION]).ToString();
                                 cmdline = prog.CommandLine + " /InstallAction=" + installAction;
+                                gwd.Hide();
                                 path = pth;
                                 consolidateCmd = consolidateCmd + cmdline + "&&";
                             }
