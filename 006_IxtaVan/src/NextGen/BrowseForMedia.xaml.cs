@@ -146,6 +146,7 @@ namespace IxtaVan.NextGen
             if (msg == this.QCAPmessageID)
             {
                 SetWindowLong(hwnd, 0, 1);
+                handled = true;
                 return new System.IntPtr(1);
             }
 
@@ -301,7 +302,7 @@ namespace IxtaVan.NextGen
             VolumeType symbol = VolumeType.Invalid;
             foreach (string drive in drives)
             {
-                symbol = (VolumeType)GetDriveType(drive);
+                symbol = (VolumeType)(uint)GetDriveType(drive);
                 
                 if (symbol.Equals(VolumeType.CDROM))
                 {
@@ -794,6 +795,7 @@ namespace IxtaVan.NextGen
                 string exceptionStr = "Exception thrown in BrowseForMedia:CheckMSIFile. Exception - " + e.Message + System.Environment.NewLine;
                 exceptionStr += e.StackTrace;
                 Trace.WriteLine(exceptionStr, TraceEventType.Warning.ToString());
+                return false;
             }
 
             Trace.WriteLine("Check Msi File is returnign true", TraceEventType.Information.ToString());
