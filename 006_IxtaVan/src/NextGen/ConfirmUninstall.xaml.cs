@@ -44,7 +44,7 @@ namespace IxtaVan.NextGen
         /// <summary>
         /// stores the uninstall prgrams info
         /// </summary>
-        private List<UninstallProgramDetails> programdetails;
+        private List<UninstallProgramDetails> programdetails = new List<UninstallProgramDetails>();
         #endregion Private Attribute
  
         #region Constructor
