@@ -128,12 +128,10 @@ namespace IxtaVan.NextGen
                 DocumentViewer tabDocumentViewer = new DocumentViewer();
                 try
                 {
-                    // GetFixedDocumentSequence is read inside the using block. The tab is added
+                    // The package stays open while the viewer shows its pages. The tab is added
                     // before FitToWidth, so the viewer is in the visual tree when it fits.
-                    using (XpsDocument xpsTabDocument = new XpsDocument(xpsFilePath, FileAccess.Read))
-                    {
-                        tabDocumentViewer.Document = xpsTabDocument.GetFixedDocumentSequence();
-                    }
+                    XpsDocument xpsTabDocument = new XpsDocument(xpsFilePath, FileAccess.Read);
+                    tabDocumentViewer.Document = xpsTabDocument.GetFixedDocumentSequence();
                     newtab.Content = tabDocumentViewer;
                     LicenseGeneralTab.Items.Add(newtab);
                     // A corrupt XPS file only loses its own tab. Other exception types propagate
@@ -543,10 +541,8 @@ namespace IxtaVan.NextGen
                 {
                     try
                     {
-                        using (XpsDocument xpsDocument = new XpsDocument(xpsFile, FileAccess.Read))
-                        {
-                            GeneralDocumentViewer.Document = xpsDocument.GetFixedDocumentSequence();
-                        }
+                        XpsDocument xpsDocument = new XpsDocument(xpsFile, FileAccess.Read);
+                        GeneralDocumentViewer.Document = xpsDocument.GetFixedDocumentSequence();
 
                         GeneralDocumentViewer.FitToWidth();
                         // The accept box is enabled only after the general licence loads. If
