@@ -188,7 +188,7 @@ namespace IxtaVan.NextGen
                 {
                     Trace.WriteLine("Worker Completed Result " + result.ToString(), TraceEventType.Information.ToString());
                 }
-                if (!(bool)props[StateConstants.SILENTINSTALL])
+                if (!(bool)props[StateConstants.SILENTINSTALL] && result != 1602)
                 {
                     // With show-all-images on, the result is only recorded here.
                     // ImageDisplay_Completed sets DialogResult after the last image, so the window
@@ -315,26 +315,27 @@ namespace IxtaVan.NextGen
                                         }
                                     }
                                 }
-                                // After an upgrade that changed the main product code, the old
-                                // product's entry is removed. Its copied files are deleted only if
-                                // that removal succeeded.
-                                if (!string.IsNullOrEmpty(arp.OldMainProductId))
-                                {
-                                    if (arp.OldMainProductId != props[StateConstants.MAINPRODUCTGUID].ToString())
-                                    {
-                                        ArpFileCopyList arpList = new ArpFileCopyList(props);
-                                        if (arp.RemoveAddRemProgramsEntries(arp.OldMainProductId))
-                                        {
-                                            arpList.DeleteTheFiles(arp.OldMainProductId);
-                                        }
-                                    }
-                                }
 
                             }
 
                         }
 
 
+                    }
+
+                    // After an upgrade that changed the main product code, the old
+                    // product's entry is removed. Its copied files are deleted only if
+                    // that removal succeeded.
+                    if (!string.IsNullOrEmpty(arp.OldMainProductId))
+                    {
+                        if (arp.OldMainProductId != props[StateConstants.MAINPRODUCTGUID].ToString())
+                        {
+                            ArpFileCopyList arpList = new ArpFileCopyList(props);
+                            if (arp.RemoveAddRemProgramsEntries(arp.OldMainProductId))
+                            {
+                                arpList.DeleteTheFiles(arp.OldMainProductId);
+                            }
+                        }
                     }
 
                     // Configuration XML files are deleted only after the entries above have been
