@@ -58,9 +58,9 @@ namespace IxtaVan.NextGen
 						System.Diagnostics.Trace.WriteLine("Install MSI failure " + msiError.Result.ToString() + " " + win32Ex.Message, System.Diagnostics.TraceEventType.Error.ToString());
 						// Each error overwrites the text, so only the last error ends up shown.
 						MsiErrMsg.Text = String.Format(strErrorMsg, msiError.Result);
-						CompletedText.Visibility = Visibility.Visible;
+						CompletedText.Visibility = Visibility.Hidden;
+						MsiErrMsg.Visibility = Visibility.Visible;
 					}
-					MsiErrMsg.Visibility = Visibility.Hidden;
 				}
             }
             catch (Exception e)
