@@ -702,9 +702,9 @@ namespace IxtaVan.NextGen
 
                 if (strReason != null)
                 {
-                    // AppendFormat treats the reason as a format string, so braces in the reason
-                    // text are interpreted as format items.
-                    tb.AppendFormat(strReason);
+                    // The reason is appended as plain text, so braces in the reason text are kept
+                    // as they are.
+                    tb.Append(strReason);
                 }
 
                 //If any messages are found in the String Builder
