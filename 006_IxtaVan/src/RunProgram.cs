@@ -31,7 +31,7 @@ namespace IxtaVan
             {
                 proc.StartInfo = p;
                 proc.Start();
-                Trace.WriteLine("RunProgram has started " + proc.ProcessName + " with Command line " + CommandLine, TraceEventType.Information.ToString());
+                Trace.WriteLine("RunProgram has started " + Path + " with Command line " + CommandLine, TraceEventType.Information.ToString());
                 // When not waiting, the process may still be running after Dispose, and the caller
                 // always gets 0 rather than a real exit code.
                 if (WaitForFinish)
