@@ -128,8 +128,10 @@ namespace IxtaVan
         [System.Security.SecuritySafeCritical]
         private int DeleteAllComponentProducts(List<string> MsiGuids, NextGen.ForProgress sendDp)
         {
-            // Holds only the most recent product's result; e.g. results 1603 then 0 give 0.
+            // msires holds the most recent product's result. The first failure other than a
+            // cancel is returned instead; e.g. results 1603 then 0 give 1603.
             int msires = 0;
+            int firstFailure = 0;
 
             ////First do the component MSIs
             InstallState msiInstalled;
@@ -174,6 +176,11 @@ namespace IxtaVan
                         System.Diagnostics.Trace.WriteLine("   Uninstall of " + guid + " requires reboot", Enum.GetName(typeof(System.Diagnostics.TraceEventType), System.Diagnostics.TraceEventType.Information));
                     }
 
+                    if (msires != 0 && msires != 3010 && firstFailure == 0)
+                    {
+                        firstFailure = msires;
+                    }
+
                     sendDp.IncrementFileCount();
                 }
                 else
@@ -203,7 +210,7 @@ namespace IxtaVan
                 }
             }
 
-            return msires;
+            return firstFailure != 0 ? firstFailure : msires;
         }
 
         /// <summary>
@@ -265,6 +272,7 @@ namespace IxtaVan
         public int Uninstall(List<string> MsiGuids, NextGen.ForProgress sendDp)
         {
             int msires = 0;
+            int firstFailure = 0;
 
             string compId = CollectValuesFromStatesList();
 
@@ -336,7 +344,14 @@ namespace IxtaVan
                                     ////preserve the reboot required status
                                     this.PreserveRebootRequiredStatusInStatesListIfRequired(msires, guid);
 
-                                    bDeleteArpEntries = true;
+                                    if (msires == 0 || msires == 3010)
+                                    {
+                                        bDeleteArpEntries = true;
+                                    }
+                                    else if (firstFailure == 0)
+                                    {
+                                        firstFailure = msires;
+                                    }
                                     sendDp.IncrementFileCount();
                                 }
                             }
@@ -375,7 +390,14 @@ namespace IxtaVan
                                 ////preserve the reboot required status
                                 this.PreserveRebootRequiredStatusInStatesListIfRequired(msires, guid);
 
-                                bDeleteArpEntries = true;
+                                if (msires == 0 || msires == 3010)
+                                {
+                                    bDeleteArpEntries = true;
+                                }
+                                else if (firstFailure == 0)
+                                {
+                                    firstFailure = msires;
+                                }
                                 sendDp.IncrementFileCount();
                             }
                         }
@@ -403,7 +425,7 @@ namespace IxtaVan
             ////Delete conf xml file
             this.DeleteConfXMLFilesDuringUninstall(MsiGuids);
 
-            return msires;
+            return firstFailure != 0 ? firstFailure : msires;
         }
 
         /// <summary>

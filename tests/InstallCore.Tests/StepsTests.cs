@@ -137,6 +137,23 @@ namespace InstallCore.Tests
         }
 
         [Fact]
+        public void FailedUninstallOfOneProductKeepsTheProgramsEntry()
+        {
+            Installed(Other);
+            Installed(Product);
+            Hashtable state = State(StateConstants.InstallActions.DoingUninstall, Other, Product);
+            new ArpEntries(state).CreateEntries();
+            // Without its cached package the installer cannot remove Other.
+            int error = 0;
+            File.Delete(QUAVIRA.MSI.Installer.GetProductInfo(Other, "LocalPackage", ref error));
+
+            Assert.Equal(1612, new UninstallMsiFiles(state).Uninstall(new List<string> { Other, Product }, new IxtaVan.NextGen.ForProgress(null, 1)));
+
+            Assert.Equal(QUAVIRA.MSI.InstallState.Unknown, QUAVIRA.MSI.Installer.QueryProductState(Product));
+            Assert.NotNull(ArpEntries.GetInstallFolder(Product, StateConstants.DISPLAY_NAME));
+        }
+
+        [Fact]
         public void UninstallOfOneComponentKeepsTheOtherProducts()
         {
             Installed(Product);
