@@ -222,8 +222,11 @@ namespace IxtaVan
                             // Hidden forms met next are then stepped over backwards as well, until
                             // a form is shown again.
                             CustomFormBack = true;
-                            FormIx--;
-                            iRestartForm--;
+                            if (FormIx > 0)
+                            {
+                                FormIx--;
+                                iRestartForm--;
+                            }
                         }
                         else
                         {
