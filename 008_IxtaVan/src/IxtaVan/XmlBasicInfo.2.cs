@@ -216,7 +216,7 @@ namespace IxtaVan
             if ((bminGUI && InstallState.ContainsKey(StateConstants.MINGUISETUPPATH)))
             {
                 ProductExecPath = this.InstallState[StateConstants.MINGUISETUPPATH] as string;
-                if (!string.IsNullOrEmpty(ProductExecPath))
+                if (string.IsNullOrEmpty(ProductExecPath))
                 {
                     ProductExecPath = this.ActualInstallFolder;
                 }
@@ -1246,8 +1246,12 @@ namespace IxtaVan
                 // need it relative to the reference file's folder.
                 slocation = Path.GetDirectoryName(slocation);
                 FeatureNode nf = MakeFeatureReferenceEntry(xmlFileLocation, sOwnerGuid, featurename, strDefaultDesc, featureParent, slocation, bDvd_Cd_Support);
-                // A null feature from MakeFeatureReferenceEntry throws in this block when a
-                // prereq, allow rule, or later member access touches it.
+                // A null feature from MakeFeatureReferenceEntry is skipped and not added to the
+                // feature list.
+                if (nf == null)
+                {
+                    return;
+                }
                 if (!string.IsNullOrEmpty(strPrereq))
                 {
                     nf.Prerequisite = strPrereq;
@@ -1996,8 +2000,8 @@ namespace IxtaVan
             }
 
             Dictionary<string, string> PrereqSwitches = new Dictionary<string, string>();
-            // The builder is never cleared, so each switch entry also contains the attributes of
-            // every earlier entry; for example the second entry holds "a.1,b.2,".
+            // The builder is cleared for each switch element, so each entry holds only its own
+            // attributes.
             StringBuilder sbSwitch = new StringBuilder();
 
             foreach (XmlNode xn in xNodes)
@@ -2005,6 +2009,7 @@ namespace IxtaVan
                 if ((xn.NodeType == XmlNodeType.Element))
                 {
                     string strNodename = xn.Name;
+                    sbSwitch.Clear();
                     XmlAttributeCollection xatts = xn.Attributes;
 
                     foreach (XmlAttribute kvp in xatts)
@@ -2267,7 +2272,7 @@ namespace IxtaVan
                                 {
                                     ReferenceXmlLocation = Path.Combine(XmlPath, MainProductGuid);
                                     ReferenceXmlLocation = Path.Combine(ReferenceXmlLocation, StateConstants.DVD_CD_SUPPORT);
-                                    ReferenceXmlLocation = Path.Combine(ReferenceXmlLocation, xOwnerGuid .Value);
+                                    ReferenceXmlLocation = Path.Combine(ReferenceXmlLocation, xLocation.Value);
                                 }
                             }
                             // loading the featurereference file to FR
