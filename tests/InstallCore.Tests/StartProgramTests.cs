@@ -63,6 +63,7 @@ namespace InstallCore.Tests
             File.WriteAllText(setupXml, "<mainproduct name='Demo' id='" + Product + "' upgradeid='{5A1E0000-0000-0000-0000-000000000003}' buildversion='1.0' checkforupgrades='" + checkForUpgrades + "'>" +
                 "<options installprereqswithproducts='true' />" +
                 "<minguiresponsefilevalues><minguiresponsefilevalue name='TestStep.Mode' value='quiet' /></minguiresponsefilevalues>" +
+                "<prerequisiteswitch><a x='1' /><b y='2' /></prerequisiteswitch>" +
                 "<features><feature id='Core' guid='" + Msi + "' defaultdesc='Core' /></features>" +
                 "<products><product guid='" + Msi + "' msipath='core.msi' />" + productRef + "</products>" +
                 "<forms>" + attendedForm + "</forms>" +
@@ -116,6 +117,10 @@ namespace InstallCore.Tests
                 Assert.Equal(Msi, feature.MSIProdGuid);
             }
             Assert.True(((CInstallOptions)state[StateConstants.OPTIONS]).ReadyToInstallPrereqandProd);
+            // Each switch holds its own attributes only.
+            Dictionary<string, string> switches = (Dictionary<string, string>)state[StateConstants.SWITCHPREQISITES];
+            Assert.Equal("x.1,", switches["a"]);
+            Assert.Equal("y.2,", switches["b"]);
         }
 
         [Fact]

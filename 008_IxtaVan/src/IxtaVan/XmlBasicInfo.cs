@@ -1551,10 +1551,14 @@ namespace IxtaVan
                 File_Location = Path.GetFullPath(File_Location);
                 slocation = Path.GetDirectoryName(slocation);
                 // This returns null when the file is missing, does not hold the feature or cannot
-                // be read. The assignments below use currFeat directly, so the referenced file has
-                // to hold the named feature.
+                // be read. In that case the reference is skipped.
                 FeatureNode currFeat = this.MakeFeatureReferenceEntry(File_Location, sOwnerGuid, featurename, strDefaultDesc,
                                                                       featureParent, slocation, bDvd_Cd_Support);
+                if (currFeat == null)
+                {
+                    Trace.WriteLine(String.Format("Feature reference {0} could not be read from {1}", featurename, File_Location), TraceEventType.Warning.ToString());
+                    return;
+                }
                 // A prereq given on the reference replaces the referenced feature's prereq. The
                 // ini path and the relative folder are stored with it, so the check reads the
                 // matching Prerequisites.ini.
@@ -2795,15 +2799,16 @@ namespace IxtaVan
             }
 
             Dictionary<String, String> switches = new Dictionary<String, String>();
-            // The builder is not cleared between elements, so each value also holds the attributes
-            // of every earlier element. Example: <a x="1"/> followed by <b y="2"/> gives a =
-            // "x.1," and b = "x.1,y.2,". Two elements with the same name make Add throw.
+            // The builder is cleared for each element, so each value holds only that element's
+            // attributes. Example: <a x="1"/> followed by <b y="2"/> gives a =
+            // "x.1," and b = "y.2,". Two elements with the same name make Add throw.
             StringBuilder sb = new StringBuilder();
             foreach (XmlNode xNode in xNodes)
             {
                 if (xNode.NodeType == XmlNodeType.Element)
                 {
                     string switchName = xNode.Name;
+                    sb.Clear();
                     foreach (XmlAttribute xAtt in xNode.Attributes)
                     {
                         sb.Append(xAtt.Name);
@@ -3368,7 +3373,7 @@ namespace IxtaVan
         {
 
             // Returns true as soon as some feature in Feats lists a follower whose name equals
-            // fnode's, and that follower, looked up by name, is not marked DisallowedPrereq. Feats
+            // fnode's, and that listing feature is not marked DisallowedPrereq. Feats
             // is the same collection stored as LISTFEATURENODES.
             bool bfundDependency = false;
             string msg = "Inside CheckAnyUIFeatureRequiresThisFeatureWhichDoesnotHaveDisallow ";
@@ -3387,7 +3392,7 @@ namespace IxtaVan
                             {
                                 // if the disallowprerequsites flag is set for any feature
                                 // Do not disallow the featute required by this feature
-                                if (!temp.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq))
+                                if (!f.ContainsFeatureState(FeatureNode.FeatureStates.DisallowedPrereq))
                                 {
                                     string msgval = "feature " + fnode.FeatureName + " is required by " + f.FeatureName + " which doesn't have disallow prereq";
                                     seType = TraceEventType.Information;
