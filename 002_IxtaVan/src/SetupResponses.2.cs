@@ -57,10 +57,9 @@ namespace IxtaVan
                         line = tr.ReadLine();
                         while (line != null)
                         {
-                            // Every line containing "FeatureForm." is replaced by the single
-                            // feature-list line, so the other FeatureForm keys are dropped and one
-                            // line can be written several times.
-                            if (line.Contains("FeatureForm.") == true)
+                            // Every line containing "FeatureForm.SFeatureList" is replaced by the
+                            // single feature-list line; the other FeatureForm keys are kept.
+                            if (line.Contains("FeatureForm.SFeatureList") == true)
                             {
                                 tw.WriteLine("FeatureForm.SFeatureList=" + featList);
                             }
@@ -220,10 +219,10 @@ namespace IxtaVan
                         {
 
 
-                            // Split on every '=': a line with no '=' throws
-                            // IndexOutOfRangeException, and anything after a second '=' is lost. A
-                            // repeated key makes Hashtable.Add throw.
-                            string[] innerArray = currline.Split(new char[] { '=' });
+                            // Split on the first '=' only, so "A.B=x=y" gives the value "x=y". A
+                            // line with no '=' throws IndexOutOfRangeException. A repeated key
+                            // makes Hashtable.Add throw.
+                            string[] innerArray = currline.Split(new char[] { '=' }, 2);
                             //
                             // The trims may not be necessary but are being done in case the config file
                             // contains an extra blank.
