@@ -639,9 +639,10 @@ namespace IxtaVan
                     {
                         string altSection = pInfo.Alternate;
                         PREREQINFO altInfo;
+                        HashSet<string> visitedSections = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { str, altSection };
                         // The chain stops at the first alternate that is installable
-                        // (InstallRequire > 0), is met, or names no further alternate. Only that
-                        // last alternate is recorded here.
+                        // (InstallRequire > 0), is met, names no further alternate, or names a
+                        // section already visited. Only that last alternate is recorded here.
                         do
                         {
                             altInfo = new PREREQINFO();
@@ -666,7 +667,7 @@ namespace IxtaVan
 
                             if (altInfo.InstallRequire > 0) break;
                             altSection = altInfo.Alternate;
-                        } while (altInfo.GotAlternate > 0 && altInfo.MetLastRequirement <= 0);
+                        } while (altInfo.GotAlternate > 0 && altInfo.MetLastRequirement <= 0 && visitedSections.Add(altSection));
 
                         //Bug 423015, ERR3410 - Fix for issue where VS prerequisites does not install unless chaining is enabled
                         if (altInfo.Section.ToLower().Contains("OSVSPRODUCTREGCHECK".ToLower()) ||
@@ -754,6 +755,7 @@ namespace IxtaVan
                     {
                         string altSection = pInfo.Alternate;
                         PREREQINFO altInfo;
+                        HashSet<string> visitedSections = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { str, altSection };
                         do
                         {
                             altInfo = new PREREQINFO();
@@ -784,7 +786,7 @@ namespace IxtaVan
 
                             if (altInfo.InstallRequire > 0) break;
                             altSection = altInfo.Alternate;
-                        } while (altInfo.GotAlternate > 0 && altInfo.MetLastRequirement <= 0);
+                        } while (altInfo.GotAlternate > 0 && altInfo.MetLastRequirement <= 0 && visitedSections.Add(altSection));
 
                         //Bug 423015, ERR3410 - Fix for issue where VS prerequisites does not install unless chaining is enabled
                         if (altInfo.Section.ToLower().Contains("OSVSPRODUCTREGCHECK".ToLower()) ||
@@ -1020,7 +1022,7 @@ namespace IxtaVan
                 {
                     return strlist;
                 }
-                strValue = strValue1.Trim().Trim('\0');
+                strValue = strValue1.Substring(0, i).Trim();
                 strlist.Add(strValue);
                 strSectionNumBuilder.Remove(strSectionNumBuilder.Length - j.ToString().Length, j.ToString().Length);
             }
