@@ -862,8 +862,7 @@ namespace PreRequisite
                 if (len == 0)
                     return ret;
 
-                featurestring = finalstr.Trim();
-                featurestring = featurestring.Trim('\0');
+                featurestring = finalstr.Substring(0, len).Trim();
                 ret.Add(featurestring);
                 int indexLength = i.ToString().Length;
                 // Only the digits just appended are removed, so the prefix stays for the next
@@ -887,7 +886,7 @@ namespace PreRequisite
         {
             Trace.WriteLine("Entered in GetAllSubSection for Section " + section + " in File Path " + iniFilePath, TraceEventType.Information.ToString());
             List<string> ret = new List<string>();
-            int len = 1;
+            int len = 0;
             string finalstr = new string(' ', 1024);
             string featurestring = string.Empty;
             StringBuilder sectionString = new StringBuilder();
@@ -899,9 +898,7 @@ namespace PreRequisite
             for (int i = 1; i < 21; i++)
             {
                 sectionString.Append(i);
-                // With an empty path no read happens, and len keeps its previous value, so the
-                // last buffer contents are added again on each pass; on the first pass len starts
-                // at 1.
+                // With an empty path no read happens and len stays 0, so nothing is returned.
                 if (iniFilePath != string.Empty)
                 {
                     len = GetPrivateProfileString(section, sectionString.ToString(), "", finalstr, 1024, iniFilePath);
@@ -910,8 +907,7 @@ namespace PreRequisite
                 if (len == 0)
                     return ret;
 
-                featurestring = finalstr.Trim();
-                featurestring = featurestring.Trim('\0');
+                featurestring = finalstr.Substring(0, len).Trim();
                 ret.Add(featurestring);
                 int indexLength = i.ToString().Length;
                 sectionString.Remove(sectionString.Length - indexLength, indexLength);
