@@ -512,14 +512,14 @@ namespace IxtaVan
             }
             else
             {
-              // Matching is by feature name only, so nodes of any product sharing the name take
-              // this entry's comment, title and cost, even empty ones.
+              // Matching is by feature name and product guid, and the node takes this entry's
+              // comment, title and cost, even empty ones.
               foreach (FeatureNode fd in Feats)
               {
                 if (fd.MSIProdGuid != null)
                 {
                   //pick out the named features in the serialized msi 
-                  if (fd.FeatureName == msi.MSIFeatureName)
+                  if (fd.FeatureName == msi.MSIFeatureName && string.Equals(fd.MSIProdGuid, msi.MSIGuid, StringComparison.OrdinalIgnoreCase))
                   {
                     //set the required marker
                     fd.FeatureComment = msi.MSIFeatureComment;
