@@ -296,14 +296,13 @@ namespace IxtaVan
         }
 
         /// <summary>
-        /// XOR toggles the bits, so it clears only flags that are currently set. Any flag in val
-        /// that was not set becomes set instead. For example, state 3 with val 2 gives 1, while
-        /// state 1 with val 2 gives 3.
+        /// Clears the flags in val and leaves the others. For example, state 3 with val 2 gives
+        /// 1, and state 1 with val 2 stays 1.
         /// </summary>
         public FeatureStates RemoveFeatureState(FeatureStates val)
         {
             System.Diagnostics.Trace.WriteLine("Removing feature state " + this.FeatureName + " in " + this.MSIProdGuid + " to " + val.ToString(), System.Diagnostics.TraceEventType.Information.ToString());
-            currentfeaturestate ^= val;
+            currentfeaturestate &= ~val;
             return currentfeaturestate;
 
         }
@@ -335,8 +334,8 @@ namespace IxtaVan
         }
 
         /// <summary>
-        /// MemberwiseClone copies references, so the clone shares Children, QPParentList and the
-        /// Hashtable with the original.
+        /// MemberwiseClone copies references, so the clone shares Children and QPParentList with
+        /// the original. The followers get a Hashtable of their own.
         /// </summary>
         object ICloneable.Clone()
         {
@@ -344,6 +343,7 @@ namespace IxtaVan
 
             if (this.InstallFeaturesThatFollowThisOne != null)
             {
+                returningObject.InstallFeaturesThatFollowThisOne = new Hashtable();
                 foreach (DictionaryEntry item in this.InstallFeaturesThatFollowThisOne)
                 {
                     if (!returningObject.InstallFeaturesThatFollowThisOne.ContainsKey(item.Key))
