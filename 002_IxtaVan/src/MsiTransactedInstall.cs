@@ -60,8 +60,8 @@ namespace IxtaVan
             ChangeEvent = GetChangeEvent();
             UInt32 err = Installer.MsiBeginTransactionW(name, 0, ref TransactionHandle, ref ChangeEvent);
             Trace.WriteLine("Transaction begun for " + name + " and returned " + (err).ToString(), TraceEventType.Information.ToString());
-            // Callers always get 0. The MsiBeginTransactionW result appears only in the trace.
-            return 0;
+            // Returns the installer's result, so callers can detect a failed begin.
+            return (int)err;
         }
 
         [SecuritySafeCritical]
@@ -70,8 +70,8 @@ namespace IxtaVan
         {
             Trace.WriteLine("Calling End Transaction called with " + value.ToString(), TraceEventType.Information.ToString());
             UInt32 err = 0;
-            // An exception from MsiEndTransaction is traced and err stays 0. The method returns 0
-            // either way.
+            // An exception from MsiEndTransaction is traced and rethrown; otherwise the installer's
+            // result is returned.
             try
             {
                 err = Installer.MsiEndTransaction(value);
@@ -79,9 +79,10 @@ namespace IxtaVan
             catch (Exception e)
             {
                 Trace.WriteLine("End Transaction  exception " + e.Message, TraceEventType.Information.ToString());
+                throw;
             }
             Trace.WriteLine("End Transaction  returned " + (err).ToString(), TraceEventType.Information.ToString());
-            return 0;
+            return (int)err;
         }
     }
 }
