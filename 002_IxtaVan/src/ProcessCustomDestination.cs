@@ -757,12 +757,12 @@ namespace IxtaVan
         /// </summary>
         private bool CheckIfParentIsAlreadyAdded(FeatureNode fn)
         {
-            // Compares each listed entry's FeatureTitle with fn.FeatureParent, case-sensitive.
+            // Compares each listed entry's FeatureName with fn.FeatureParent, case-sensitive.
             bool isParentNodeAlreadyExists = false;
 
             foreach (FeatureNode fTempNode in m_customfeaturelocation)
             {
-                if (fTempNode.FeatureTitle == fn.FeatureParent)
+                if (fTempNode.FeatureName == fn.FeatureParent)
                 {
                     isParentNodeAlreadyExists = true;
                     break;
@@ -785,7 +785,7 @@ namespace IxtaVan
                 {
                     if (fn.MSIProdGuid == null)
                     {
-                        UpdateLocationForChildFeatures(featureTitle, location);
+                        UpdateLocationForChildFeatures(fn.FeatureName, location);
                         UpdateCustomLocalDirectory(fn, location);
                     }
                     else
@@ -847,7 +847,7 @@ namespace IxtaVan
                         {
                             if (fn.MSIProdGuid == null)
                             {
-                                UpdateLocationForChildFeatures(fn.FeatureTitle, location);
+                                UpdateLocationForChildFeatures(fn.FeatureName, location);
                             }
                             else
                             {
