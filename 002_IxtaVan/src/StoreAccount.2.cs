@@ -612,6 +612,7 @@ namespace IxtaVan
             {
                 output = new byte[cipherTextBlob.cbData];
                 Marshal.Copy(cipherTextBlob.pbData, output, 0, cipherTextBlob.cbData);
+                AspNetIdentityHandle.SetValue("userName", output, RegistryValueKind.Binary);
                 Marshal.FreeHGlobal(cipherTextBlob.pbData);
             }
 
@@ -642,6 +643,7 @@ namespace IxtaVan
             {
                 output1 = new byte[cipherTextPassword.cbData];
                 Marshal.Copy(cipherTextPassword.pbData, output1, 0, cipherTextPassword.cbData);
+                AspNetIdentityHandle.SetValue("password", output1, RegistryValueKind.Binary);
                 Marshal.FreeHGlobal(cipherTextPassword.pbData);
             }
 
