@@ -65,9 +65,8 @@ namespace IxtaVan
     [SecuritySafeCritical]
     private void readMsi(string fileName)
     {
-      // Every "exe" in the path becomes "msi", not only the extension, so a folder name containing
-      // "exe" is rewritten too and the path may no longer exist.
-      string MSIQuery = fileName.Replace("exe", "msi");
+      // Only an ".exe" extension becomes ".msi"; folder names are left as they are.
+      string MSIQuery = Path.GetExtension(fileName).Equals(".exe", StringComparison.OrdinalIgnoreCase) ? Path.ChangeExtension(fileName, "msi") : fileName;
       // A path starting with a backslash has every doubled backslash collapsed to one before the
       // next step doubles them all again.
       if (MSIQuery.StartsWith("\\"))
