@@ -115,6 +115,7 @@ namespace IxtaVan
                                 cmdline = prog.CommandLine + " /InstallAction=" + installAction;
                                 formattedExecPath = pth;
                                 formattedConsCmdLine = formattedConsCmdLine + cmdline + "&&";
+                                gwd.Hide();
                                 Trace.WriteLine("BeforeModify Configurator run cmdline = " + cmdline + " and consolidated command line is " + formattedConsCmdLine, TraceEventType.Information.ToString());
                             }
                             else
@@ -174,6 +175,7 @@ namespace IxtaVan
                                 cmdline = prog.CommandLine + " /InstallAction=" + installAction;
                                 formattedExecPath = pth;
                                 formattedConsCmdLine = formattedConsCmdLine + cmdline + "&&";
+                                gwd.Hide();
                             }
                             else
                             {
