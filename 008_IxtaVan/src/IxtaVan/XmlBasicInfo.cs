@@ -3160,7 +3160,7 @@ namespace IxtaVan
                                     {
                                         featurelocation = Path.Combine(ProductXmlLocation, propGuid);
                                         featurelocation = Path.Combine(featurelocation, StateConstants.DVD_CD_SUPPORT);
-                                        featurelocation = Path.Combine(featurelocation, OwnerAtt.Value);
+                                        featurelocation = Path.Combine(featurelocation, locationAtt.Value);
                                     }
                                 }
                             }
