@@ -872,6 +872,7 @@ namespace IxtaVan
             XmlNode myreference = null;
             foreach (XmlNode EventRefNode in anevent)
             {
+                if (EventRefNode.NodeType != XmlNodeType.Element) { continue; }
                 EventRefNode.Name.ToLower();
                 List<PrerequisitesMap> pm = props[StateConstants.PREREQUISITESMAP] as List<PrerequisitesMap>;
                 
