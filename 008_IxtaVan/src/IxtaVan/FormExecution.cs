@@ -511,8 +511,11 @@ namespace IxtaVan
                         {
                             this.aState.Remove(StateConstants.BACK);
                             CustomFormBack = true;
-                            this.FormIx--;
-                            iRestartForm--;
+                            if (this.FormIx > 0)
+                            {
+                                this.FormIx--;
+                                iRestartForm--;
+                            }
 
                       
                         }
