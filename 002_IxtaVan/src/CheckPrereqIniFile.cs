@@ -437,7 +437,6 @@ namespace IxtaVan
             }
         }
 
-        // ERR3089
         //Description : To show the appropraite mesage for otions ,required and  warning when Preqreq info is not met.
         //Commit ID : e833239c5764208f0e0a8baec39f5c8ade32f87f
         public bool IsMinReqPrereq
@@ -669,7 +668,7 @@ namespace IxtaVan
                             altSection = altInfo.Alternate;
                         } while (altInfo.GotAlternate > 0 && altInfo.MetLastRequirement <= 0 && visitedSections.Add(altSection));
 
-                        //Bug 423015, ERR3410 - Fix for issue where VS prerequisites does not install unless chaining is enabled
+                        // Fix for VS prerequisites that did not install unless chaining was enabled
                         if (altInfo.Section.ToLower().Contains("OSVSPRODUCTREGCHECK".ToLower()) ||
                             altInfo.Section.ToLower().Contains("OSVSPRODUCTREGCHECK64".ToLower()) ||
                             altInfo.Section.ToLower().Contains("FILEEXISTSVSOS".ToLower()) ||
@@ -679,20 +678,20 @@ namespace IxtaVan
                             {
                                 // The map key is the requested section name, while the value is
                                 // the alternate's data.
-                                Section_Prereq[str] = altInfo; //ERR3064
+                                Section_Prereq[str] = altInfo;
                                 lpis.Add(altInfo);
                             }
                         }
                         else
                         {
-                            Section_Prereq[str] = altInfo; //ERR3064
+                            Section_Prereq[str] = altInfo;
                             lpis.Add(altInfo);
                         }
                     }
                     else
                     {
                         lpis.Add(pInfo);
-                        Section_Prereq[str] = pInfo; //ERR3064
+                        Section_Prereq[str] = pInfo;
                     }
                 }
                 catch (Exception ex)
@@ -788,7 +787,7 @@ namespace IxtaVan
                             altSection = altInfo.Alternate;
                         } while (altInfo.GotAlternate > 0 && altInfo.MetLastRequirement <= 0 && visitedSections.Add(altSection));
 
-                        //Bug 423015, ERR3410 - Fix for issue where VS prerequisites does not install unless chaining is enabled
+                        // Fix for VS prerequisites that did not install unless chaining was enabled
                         if (altInfo.Section.ToLower().Contains("OSVSPRODUCTREGCHECK".ToLower()) ||
                             altInfo.Section.ToLower().Contains("OSVSPRODUCTREGCHECK64".ToLower()) ||
                             altInfo.Section.ToLower().Contains("FILEEXISTSVSOS".ToLower()) ||
@@ -796,12 +795,12 @@ namespace IxtaVan
                         {
                             if (altInfo.InstallRequire > 0 || altInfo.MetLastRequirement > 0)
                             {
-                                Section_Prereq[str] = altInfo;  //ERR3064
+                                Section_Prereq[str] = altInfo;
                             }
                         }
                         else
                         {
-                            Section_Prereq[str] = altInfo;  //ERR3064
+                            Section_Prereq[str] = altInfo;
                         }
                     }
                     else
@@ -815,7 +814,7 @@ namespace IxtaVan
                         // GetPrerequistePath resolved for the lookup.
                         pInfo.ReferencedIniFiles = iniFilePath;
                         lpis.Add(pInfo);
-                        Section_Prereq[str] = pInfo;    //ERR3064
+                        Section_Prereq[str] = pInfo;
                     }
                 }
                 catch (Exception ex)

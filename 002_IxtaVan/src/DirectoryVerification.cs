@@ -4,7 +4,6 @@ namespace IxtaVan
     using System.IO;
 
     /// <summary>
-    /// This class will be added to solve the bug 3258
     /// Base setup would invoke this class to verify if the incoming directory path is valid
     /// The constructor doesn't need to have any arguments.
     /// Function Verify: Requires path name as string and returns a boolean value so that

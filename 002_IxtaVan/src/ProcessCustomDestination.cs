@@ -98,7 +98,7 @@ namespace IxtaVan
                     Trace.WriteLine("Feature " + fn.FeatureName + " has state " + fn.SelectedState.ToString(), TraceEventType.Information.ToString());
                     if (fn.SelectedState == FeatureNode.SelectedStates.CheckedForInstall || fn.SelectedState == FeatureNode.SelectedStates.InstalledPreviously)
                     {
-                        if (!fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI)) //Added as part of 34948.42.1-MultiMediaplayer
+                        if (!fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI))
                         {
                             CheckForActualFeaturesAndUpdateLocalDirectory(fn);
                         }
@@ -365,7 +365,7 @@ namespace IxtaVan
                 if (!isAllChildHavingOverrideMultipleTrue)
                 {
                     AddToCollectionList(fn, basepath, false);
-                    //18.0 handling child features, if we have to  override ( Changes as part of 34947.180 )
+                    // handling child features, if we have to  override
                     CheckForChildFeaturesForOverrideInstall(fn, basepath);
                 }
                 else
@@ -373,7 +373,7 @@ namespace IxtaVan
                     if (isAllChildHavingOverrideMultipleTrue)
                     {
                         AddToCollectionList(fn, basepath, true);
-                        //18.0 handling child features, if we have to  override
+                        // handling child features, if we have to  override
                         CheckForChildFeaturesForOverrideInstall(fn, basepath);
                     }
                 }
@@ -399,12 +399,11 @@ namespace IxtaVan
                     {
                         if (fChildNode.FeatureParent == featureNode.FeatureName)
                         {
-                            //34947.18.0
                             if (fChildNode.IsOverrideMultipleInstall) //Process for selected and not changed)
                             {
                                 if (fChildNode.SelectedState == FeatureNode.SelectedStates.CheckedForInstall || fChildNode.SelectedState == FeatureNode.SelectedStates.InstalledPreviously)
                                 {
-                                    if (!fChildNode.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI)) //Added as part of 34947.18.0-MultiMediaplayer
+                                    if (!fChildNode.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI))
                                     {
                                         if (Helper.DoingModify(props))
                                         {
@@ -456,7 +455,7 @@ namespace IxtaVan
                 {
                     foreach (FeatureNode eachchildnode in childnodes)
                     {
-                        if (IsFeatureAddedNewly(eachchildnode))//34947.6.66
+                        if (IsFeatureAddedNewly(eachchildnode))
                         {
                             ProcessFeaturesWhenStateCheckedForInstall(basepath, fNode);
                         }
@@ -470,7 +469,7 @@ namespace IxtaVan
                 {
                     foreach (FeatureNode eachchildnode in siblings)
                     {
-                        if (IsFeatureAddedNewly(eachchildnode))//34947.6.66
+                        if (IsFeatureAddedNewly(eachchildnode))
                         {
                             ProcessFeaturesWhenStateCheckedForInstall(basepath, fNode);
                         }
@@ -519,7 +518,7 @@ namespace IxtaVan
             }
             // fn is skipped when its parent is already listed, unless fn itself has
             // IsOverrideMultipleInstall.
-            if ((CheckIfParentIsAlreadyAdded(fn) == false) || fn.IsOverrideMultipleInstall)//34947.132 Changes as part of 34947.21.6 - Changes as part of 34947.153.49
+            if ((CheckIfParentIsAlreadyAdded(fn) == false) || fn.IsOverrideMultipleInstall)
             {
                 if (!IsThisFeatureAlreadyExists(fn))
                 {
@@ -558,7 +557,7 @@ namespace IxtaVan
                     {
                         foreach (FeatureNode eachchildnode in childnodes)
                         {
-                            if (IsFeatureAddedNewly(eachchildnode))//34947.6.66
+                            if (IsFeatureAddedNewly(eachchildnode))
                             {
                                 isChildOrSiblingAddedNewly = true;
                                 break;
@@ -573,7 +572,7 @@ namespace IxtaVan
                     {
                         foreach (FeatureNode eachsibling in siblings)
                         {
-                            if (IsFeatureAddedNewly(eachsibling))//34947.6.66
+                            if (IsFeatureAddedNewly(eachsibling))
                             {
                                 isChildOrSiblingAddedNewly = true;
                                 break; ;
@@ -681,7 +680,7 @@ namespace IxtaVan
                         // unchecked. So while the listed feature of this product is still
                         // selected, nothing changes and the product keeps its one entry. Once that
                         // feature is unchecked, its entry and guid are replaced by fn.
-                        if (CheckinFeatureCollection(fTempNode) == false)//If not checked for install, then remove this node(Changes as part of ITriage:34942.45)
+                        if (CheckinFeatureCollection(fTempNode) == false)//If not checked for install, then remove this node
                         {
                             break;
                         }
@@ -843,7 +842,7 @@ namespace IxtaVan
                 {
                     if (String.Compare(featureParent, fn.FeatureParent, StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        if ((fn.IsMultipleInstall == true) || (IsMultipleInstallSetTrue(featureParent) == true)) //34947.155.3-Added as part of 34947.156.4
+                        if ((fn.IsMultipleInstall == true) || (IsMultipleInstallSetTrue(featureParent) == true))
                         {
                             if (fn.MSIProdGuid == null)
                             {
@@ -866,7 +865,6 @@ namespace IxtaVan
             {
                 if (String.Compare(featureName, fn.FeatureName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    //Changes as part of Defect ITriage:34942.65 
                     if (fn.FeatureParent != null)
                     {
                         // Walks up the parent chain and is true if the feature or any ancestor has
@@ -894,7 +892,7 @@ namespace IxtaVan
             {
                 if (String.Compare(featureName, fn.FeatureParent, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    if (!String.IsNullOrEmpty(location)) //34947.211.9
+                    if (!String.IsNullOrEmpty(location))
                     {
                         if (!String.IsNullOrEmpty(fn.LocalDirectory) && !m_IsSingleMSI)
                         {
@@ -1100,7 +1098,7 @@ namespace IxtaVan
                                     // That child is still collected, but its own children are not.
                                     // The comparer check keeps a node from being added twice,
                                     // which also keeps the walk from revisiting it.
-                                    if (!fNode.IsOverrideMultipleInstall) //Added as part of defect ITriage:34947.94
+                                    if (!fNode.IsOverrideMultipleInstall)
                                     {
                                         findChildsForDummyParent(fNode, childs);
                                     }

@@ -205,13 +205,11 @@ namespace IxtaVan.NextGen
                 // required. Registration below still runs.
                 if (result == 3010)
                 {	// product installed!, but reboot required
-                    // needed to fix the bug 23474
                     props[StateConstants.REBOOTREQUIRED] = "true";
                     bFail = true;
                 }
                 else if (result == 1602)
                 {	// product install cancelled by user
-                    // needed to fix the bug 23428
                     props[StateConstants.USERCANCELED] = "true";
                     if (!bShowallImages) //if set, InstallFail will set DialogResut when comes here again
                         DialogResult = false;

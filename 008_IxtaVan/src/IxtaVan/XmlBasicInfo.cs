@@ -1183,7 +1183,6 @@ namespace IxtaVan
             }
             retNode.enableIConModify = enableIConModify;
 
-            // Start: For Defect #6266
             bool overridedefaultdesc = false;
             XmlNode overridetodefaultdesc = FeatAtts.GetNamedItem("overridetodefaultdesc");
             string displayValue = string.Empty;
@@ -1192,7 +1191,6 @@ namespace IxtaVan
                 overridedefaultdesc = true;
             }
             retNode.overridetodefaultdesc = overridedefaultdesc;
-            // End : For Defect #6266
 
             // We get the disableindisallowprereq here
             // This flag is related to disallowfor and allowonlyfor attribute of the feature node
@@ -1595,7 +1593,6 @@ namespace IxtaVan
                 {
                     currFeat.displaytitle = displaytitle;
                 }
-                // Start: For Defect #6266
 
                 bool overridedefaultdesc = false;
                 XmlNode overridetodefaultdesc = FeatAtts.GetNamedItem("overridetodefaultdesc");
@@ -1605,7 +1602,6 @@ namespace IxtaVan
                     overridedefaultdesc = true;
                 }
                 currFeat.overridetodefaultdesc = overridedefaultdesc;
-                // End : For Defect #6266
 
                 // Getting the Display Version
                 XmlNode displayversion = FeatAtts.GetNamedItem("displayversion");
