@@ -106,7 +106,7 @@ namespace Configurator.Common
 
            int chars2write = 0;
            AttachConsole(-1);
-           // -11 is STD_OUTPUT_HOLE, the standard output handle.
+           // -11 is STD_OUTPUT_HANDLE, the standard output handle.
            IntPtr hConsole = GetStdHandle( -11 ); 
 
            string cwd = Directory.GetCurrentDirectory();
