@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace IxtaVan
 {
     /// <summary>
-    /// CQP ListBox derived from WindowsCheckBoxList ListBox class 
+    /// CQP ListBox derived from the Windows Forms ListBox class 
     /// </summary>
     public class CQPCheckListBox : ListBox
     {

@@ -44,12 +44,12 @@ namespace IxtaVan
 
         #region Get / Set Methods
 
-        /// <summary>This key holds the reference path of the Migu at the time of saving it in the History
+        /// <summary>This key holds the reference path of the MSI at the time of saving it in the History
         /// </summary>
         [DataMemberAttribute]
         public string msiTransformName;
 
-        /// <summary>This key holds the Installation path of Primary Migu. </summary>
+        /// <summary>This key holds the Installation path of Primary MSI. </summary>
         [DataMemberAttribute]
         public string PrimaryInstallDir
         {
@@ -67,7 +67,7 @@ namespace IxtaVan
         }
 
         /// <summary>
-        /// Installed Path of Migu
+        /// Installed Path of MSI
         /// </summary>
         [DataMemberAttribute]
         public string InstalledLocation
@@ -85,7 +85,7 @@ namespace IxtaVan
 
         }
 
-        /// <summary>Is this Maj the target for an upgrade</summary>
+        /// <summary>Is this MSI the target for an upgrade</summary>
         [DataMemberAttribute]
         public bool IsAnUpgradeTarget
         {
@@ -99,7 +99,7 @@ namespace IxtaVan
                 this.upgrade_target = value;
             }
         }
-        /// <summary>Is this Maj the locator maje that has correct install path</summary>
+        /// <summary>Is this MSI the locator MSI that has correct install path</summary>
         public bool IsTheUpgradeInstalledLocationMarker
         {
             get
