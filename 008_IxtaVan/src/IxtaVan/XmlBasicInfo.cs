@@ -2164,13 +2164,13 @@ namespace IxtaVan
         /// </summary>
         private DefaultInstallLocationDetails ProcessInstallLocation(XmlNode xinstalllocation)
         {
-            XmlAttributeCollection lupsAtts = xinstalllocation.Attributes;
+            XmlAttributeCollection installLocationAtts = xinstalllocation.Attributes;
             DefaultInstallLocationDetails defInstLoc = new DefaultInstallLocationDetails();
-            if (lupsAtts == null)
+            if (installLocationAtts == null)
             {
                 return defInstLoc;
             }
-            foreach (XmlAttribute xAtt in lupsAtts)
+            foreach (XmlAttribute xAtt in installLocationAtts)
             {
                 string strName = xAtt.Name.ToLower().Trim();
                 string strValue = null;
