@@ -366,7 +366,6 @@ namespace IxtaVan
         /// </summary>
         public bool MeetsAnyPrereqForQP
         {
-            //JAX 354967
             get
             {
                 foreach (PREREQINFO info in lpis)
@@ -392,7 +391,6 @@ namespace IxtaVan
 
         public bool MeetsAnyPrereq
         {
-            //JAX 354967
             get
             {
                 foreach (PREREQINFO info in lpis)
