@@ -100,7 +100,7 @@ namespace IxtaVan
                 {
                     tw.WriteLine("<responsefile>");
                     tw.WriteLine("<install>");
-                    tw.WriteLine("FeatureForm.SFeatureList=" + featList);
+                    tw.WriteLine("FeatureForm.SFeatureList=" + System.Security.SecurityElement.Escape(featList));
                     tw.WriteLine("</install>");
                     tw.WriteLine("</responsefile>");
                     tw.Close();
@@ -139,21 +139,21 @@ namespace IxtaVan
                             // directory lines is written.
                             if (preFeatureNode.CustomInstallFolder != null)
                             {
-                                tw.WriteLine("MultiDirFeatureForm.SInstallDir=" + preFeatureNode.CustomInstallFolder.Trim());
+                                tw.WriteLine("MultiDirFeatureForm.SInstallDir=" + System.Security.SecurityElement.Escape(preFeatureNode.CustomInstallFolder.Trim()));
                             }
                             else if (preFeatureNode.SRegInstallDir != null)
                             {
-                                tw.WriteLine("MultiDirFeatureForm.SRegInstallDir=" + preFeatureNode.SRegInstallDir.Trim());
+                                tw.WriteLine("MultiDirFeatureForm.SRegInstallDir=" + System.Security.SecurityElement.Escape(preFeatureNode.SRegInstallDir.Trim()));
                             }
 
 
-                            tw.WriteLine("MultiDirFeatureForm.SFeatureList=" + featureList);
+                            tw.WriteLine("MultiDirFeatureForm.SFeatureList=" + System.Security.SecurityElement.Escape(featureList));
 
                             if (minGuiXmlValues != null)
                             {
                                 foreach (KeyValuePair<string, string> individualMinGuiData in minGuiXmlValues)
                                 {
-                                    tw.WriteLine(individualMinGuiData.Key + "=" + individualMinGuiData.Value);
+                                    tw.WriteLine(individualMinGuiData.Key + "=" + System.Security.SecurityElement.Escape(individualMinGuiData.Value));
                                 }
                             }
                             // The install element closes before installdirectories, so the
@@ -169,7 +169,7 @@ namespace IxtaVan
                                 {
                                     // Key "Core" with value "D:\App" gives <feature name="Core"
                                     // location ="D:\App"/>.
-                                    tw.WriteLine("<feature name=\"" + individualFolderCustomization.Key + "\" location =\"" + individualFolderCustomization.Value + "\"/>");
+                                    tw.WriteLine("<feature name=\"" + System.Security.SecurityElement.Escape(individualFolderCustomization.Key) + "\" location =\"" + System.Security.SecurityElement.Escape(individualFolderCustomization.Value) + "\"/>");
                                 }
                                 tw.WriteLine("</installdirectories>");
                             }
@@ -179,19 +179,19 @@ namespace IxtaVan
                         {
                             if (preFeatureNode.CustomInstallFolder != null)
                             {
-                                tw.WriteLine("FeatureForm.SInstallDir=" + preFeatureNode.CustomInstallFolder.Trim());
+                                tw.WriteLine("FeatureForm.SInstallDir=" + System.Security.SecurityElement.Escape(preFeatureNode.CustomInstallFolder.Trim()));
                             }
                             else if (preFeatureNode.SRegInstallDir != null)
                             {
-                                tw.WriteLine("FeatureForm.SRegInstallDir=" + preFeatureNode.SRegInstallDir.Trim());
+                                tw.WriteLine("FeatureForm.SRegInstallDir=" + System.Security.SecurityElement.Escape(preFeatureNode.SRegInstallDir.Trim()));
                             }
 
-                            tw.WriteLine("FeatureForm.SFeatureList=" + featureList);
+                            tw.WriteLine("FeatureForm.SFeatureList=" + System.Security.SecurityElement.Escape(featureList));
                             if (minGuiXmlValues != null)
                             {
                                 foreach (KeyValuePair<string, string> individualMinGuiData in minGuiXmlValues)
                                 {
-                                    tw.WriteLine(individualMinGuiData.Key + "=" + individualMinGuiData.Value);
+                                    tw.WriteLine(individualMinGuiData.Key + "=" + System.Security.SecurityElement.Escape(individualMinGuiData.Value));
                                 }
                             }
                             tw.WriteLine("</install>");

@@ -72,6 +72,15 @@ namespace InstallCore.Tests
             Assert.Equal(@"D:\Core", Assert.Single(dirs).Value);
 
             Assert.Null(new SetupResponses(Write("bad.xml", "<responsefile><install>NoEquals</install></responsefile>")).GetResponsePropertyValues());
+
+            // A generated response file reads back a path with '&' as written.
+            var node = new PreInstallFeatureNode("Demo", "Core", "DVD1", "{P}");
+            node.CustomInstallFolder = @"D:\R&D";
+            var generated = new SetupResponses(null);
+            generated.GenerateResponseFile(dir, "Core", node, new SortedList<string, string> { { "Core", @"D:\R&D\Core" } }, null, true);
+            Hashtable back = new SetupResponses(generated.tempResponseFile).GetResponsePropertyValues();
+            Assert.Equal(@"D:\R&D", back["MultiDirFeatureForm.SInstallDir"]);
+            Assert.Equal(@"D:\R&D\Core", ((Dictionary<string, string>)back[StateConstants.FEATURE_INSTALL_DIRECTORIES])["Core"]);
         }
 
         [Fact]
