@@ -83,7 +83,7 @@ namespace IxtaVan
                 {
                     tw.WriteLine("<responsefile>");
                     tw.WriteLine("<install>");
-                    tw.WriteLine("FeatureForm.SFeatureList=" + featList);
+                    tw.WriteLine("FeatureForm.SFeatureList=" + System.Security.SecurityElement.Escape(featList));
                     tw.WriteLine("</install>");
                     tw.WriteLine("</responsefile>");
                     tw.Close();
@@ -119,14 +119,14 @@ namespace IxtaVan
                             // when both are null no directory line is written.
                             if(preFeatureNode.CustomInstallFolder != null)
                             {
-                                tw.WriteLine("MultiDirFeatureForm.SInstallDir=" + preFeatureNode.CustomInstallFolder.Trim());
+                                tw.WriteLine("MultiDirFeatureForm.SInstallDir=" + System.Security.SecurityElement.Escape(preFeatureNode.CustomInstallFolder.Trim()));
                             }
                             else if (preFeatureNode.SRegInstallDir != null)
                             {
-                                tw.WriteLine("MultiDirFeatureForm.SRegInstallDir=" + preFeatureNode.SRegInstallDir.Trim());
+                                tw.WriteLine("MultiDirFeatureForm.SRegInstallDir=" + System.Security.SecurityElement.Escape(preFeatureNode.SRegInstallDir.Trim()));
                             }
 
-                            tw.WriteLine("MultiDirFeatureForm.SFeatureList=" + featureList);
+                            tw.WriteLine("MultiDirFeatureForm.SFeatureList=" + System.Security.SecurityElement.Escape(featureList));
                             tw.WriteLine("</install>");
 
                             // The installdirectories block follows </install> and sits inside
@@ -136,10 +136,9 @@ namespace IxtaVan
                                 tw.WriteLine("<installdirectories>");
                                 foreach (var kvp in featureAndCustomList)
                                 {
-                                    // Values are written without XML escaping, so a quote or '&'
-                                    // in a name or path makes the file unparsable by
-                                    // GetResponsePropertyValues.
-                                    tw.WriteLine("<feature name=" + '"'+ kvp.Key + '"' + " location =" + '"' + kvp.Value +'"' + "/>");
+                                    // Names and paths are XML-escaped, so a quote or '&' reads
+                                    // back as written.
+                                    tw.WriteLine("<feature name=" + '"'+ System.Security.SecurityElement.Escape(kvp.Key) + '"' + " location =" + '"' + System.Security.SecurityElement.Escape(kvp.Value) +'"' + "/>");
                                 }
                                 tw.WriteLine("</installdirectories>");
                             }
@@ -148,14 +147,14 @@ namespace IxtaVan
                         {
                             if(preFeatureNode.CustomInstallFolder !=null)
                             {
-                                tw.WriteLine("FeatureForm.SInstallDir=" + preFeatureNode.CustomInstallFolder.Trim());
+                                tw.WriteLine("FeatureForm.SInstallDir=" + System.Security.SecurityElement.Escape(preFeatureNode.CustomInstallFolder.Trim()));
                             }
                             else if (preFeatureNode.SRegInstallDir != null)
                             {
-                                tw.WriteLine("FeatureForm.SRegInstallDir=" + preFeatureNode.SRegInstallDir.Trim());
+                                tw.WriteLine("FeatureForm.SRegInstallDir=" + System.Security.SecurityElement.Escape(preFeatureNode.SRegInstallDir.Trim()));
                             }
                             
-                            tw.WriteLine("FeatureForm.SFeatureList=" + featureList);
+                            tw.WriteLine("FeatureForm.SFeatureList=" + System.Security.SecurityElement.Escape(featureList));
                             tw.WriteLine("</install>");
                         }
                         tw.WriteLine("</responsefile>");
@@ -220,9 +219,14 @@ namespace IxtaVan
 
 
                             // Split on the first '=' only, so "A.B=x=y" gives the value "x=y". A
-                            // line with no '=' throws IndexOutOfRangeException. A repeated key
-                            // makes Hashtable.Add throw.
+                            // line with no '=' makes the file unreadable. A repeated key makes
+                            // Hashtable.Add throw.
                             string[] innerArray = currline.Split(new char[] { '=' }, 2);
+                            if (innerArray.Length < 2)
+                            {
+                                Trace.WriteLine("Error reading response file " + this.responseFileName + ". The line '" + currline + "' is missing an = between the parameter name and value.");
+                                return null;
+                            }
                             //
                             // The trims may not be necessary but are being done in case the config file
                             // contains an extra blank.
