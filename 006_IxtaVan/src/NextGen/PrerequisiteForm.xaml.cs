@@ -306,7 +306,7 @@ namespace IxtaVan.NextGen
                                                         }
                                                         else
                                                         {
-                                                            strArchitectureSectionList = m_checkPreqs.GetAllSubSection(dynamicPrereqSection);
+                                                            strArchitectureSectionList = m_checkPreqs.GetAllSubSection(ActualSection);
                                                             foreach (string SectionName in strArchitectureSectionList)
                                                             {
                                                                 if (!String.IsNullOrEmpty(SectionName))
@@ -346,7 +346,7 @@ namespace IxtaVan.NextGen
                                                         }
                                                         else
                                                         {
-                                                            strArchitectureSectionList = m_checkPreqs.GetAllSubSection(dynamicPrereqSection);
+                                                            strArchitectureSectionList = m_checkPreqs.GetAllSubSection(ActualSection);
                                                             foreach (string SectionName in strArchitectureSectionList)
                                                             {
                                                                 if (!String.IsNullOrEmpty(SectionName))
@@ -1108,15 +1108,15 @@ namespace IxtaVan.NextGen
 
             Trace.WriteLine("In CheckInNewLocation " + strInstallFileName, TraceEventType.Information.ToString());
 
-            // The browsed directory is joined to the name by plain concatenation, so it must end
-            // with a separator.
+            // A file found in the browsed directory makes that directory the caller's current one.
             if (!string.IsNullOrEmpty(props[StateConstants.INSTALLFILESDIRECTORYPATH] as String))
             {
-                strInstallCmdFilePath = (props[StateConstants.INSTALLFILESDIRECTORYPATH] as String) + strInstallFileName;
+                strInstallCmdFilePath = Path.Combine(props[StateConstants.INSTALLFILESDIRECTORYPATH] as String, strInstallFileName);
                 Trace.WriteLine("Checking whether installcmd file exists or not", TraceEventType.Information.ToString());
                 if (File.Exists(strInstallCmdFilePath))
                 {
                     bFileExists = true;
+                    currentDirectory = props[StateConstants.INSTALLFILESDIRECTORYPATH] as String;
                 }
             }
 
@@ -1132,7 +1132,7 @@ namespace IxtaVan.NextGen
                 {
                     currentDirectoryregpath = Path.GetDirectoryName(installFolder);
 
-                    strInstallCmdFilePath = currentDirectoryregpath + fileName;
+                    strInstallCmdFilePath = Path.Combine(currentDirectoryregpath, fileName);
 
                     Trace.WriteLine("Setting the alternate path " + strInstallCmdFilePath, TraceEventType.Information.ToString());
                 }
@@ -1196,7 +1196,7 @@ namespace IxtaVan.NextGen
             //if installmsi exist in the path location then everything is fine. No need for the browse functionality.
             if (!File.Exists(strInstallMsi))
             {
-                if (!CheckInNewLocation(strInstallMsi, ref currentDirectory, strInstallMsiFileName))
+                if (!CheckInNewLocation(strInstallMsiFileName, ref currentDirectory, strInstallMsiFileName))
                 {
                     props[StateConstants.INSTALLFILESDIRECTORYPATH] = string.Empty;
                     BrowseForMediaArgs bmArgs = ConstructMainSIBrowseMediaArgs();
@@ -1223,11 +1223,16 @@ namespace IxtaVan.NextGen
             string browsePath = string.Empty;
 
             // A relative name with a directory is combined and made absolute. For example,
-            // "C:\Media" and "sub\a.msi" give "C:\Media\sub\a.msi". Otherwise the two are simply
-            // concatenated, so an empty directory returns the name unchanged.
+            // "C:\Media" and "sub\a.msi" give "C:\Media\sub\a.msi". A name with its own drive or
+            // share is used as it is. Otherwise the two are simply concatenated, so an empty
+            // directory returns the name unchanged.
             if (!Path.IsPathRooted(strInstallMsi) && !string.IsNullOrEmpty(currentDirectory))
             {
                 browsePath = Path.GetFullPath(Path.Combine(currentDirectory, strInstallMsi));
+            }
+            else if (Path.IsPathRooted(strInstallMsi) && Path.GetPathRoot(strInstallMsi).Length > 1)
+            {
+                browsePath = strInstallMsi;
             }
             else
             {
