@@ -539,7 +539,7 @@ namespace IxtaVan.Core_BL
             if (isCoreSw && !string.IsNullOrEmpty(fn.IniFilePath))
             {
                 // Localized Architecture sections list their subsections from the feature's own
-                // ini file. Others look up the raw XML name in the default file.
+                // ini file. Others look up the same section in the default file.
                 if (actualSection.Contains(Architecture))
                 {
                     if (isLocalizedPrereq)
@@ -556,7 +556,7 @@ namespace IxtaVan.Core_BL
                     }
                     else
                     {
-                        strArchitectureSectionList = m_checkPreqs.GetAllSubSection(sectionFromXml);
+                        strArchitectureSectionList = m_checkPreqs.GetAllSubSection(actualSection);
                         foreach (var architectureSection in strArchitectureSectionList)
                         {
                             if (string.IsNullOrEmpty(architectureSection))
@@ -605,7 +605,7 @@ namespace IxtaVan.Core_BL
                 }
                 else
                 {
-                    strArchitectureSectionList = m_checkPreqs.GetAllSubSection(sectionFromXml);
+                    strArchitectureSectionList = m_checkPreqs.GetAllSubSection(actualSection);
                     foreach (var architectureSection in strArchitectureSectionList)
                     {
                         if (string.IsNullOrEmpty(architectureSection))
