@@ -213,8 +213,8 @@ namespace IxtaVan.NextGen
 
             foreach (FeatureNode f in QFeats)
             {
-                // fn is dereferenced below without a null check, so each selected quick pick child
-                // is expected to have a matching node in Feats.
+                // A selected quick pick child with no matching node in Feats has no hidden state,
+                // so its title is shown.
                 FeatureNode fn = Feats.GetFeatureNode(f.FeatureName, f.MSIProdGuid);
 
                 if (f.SelectedState == FeatureNode.SelectedStates.CheckedForInstall)
@@ -247,7 +247,7 @@ namespace IxtaVan.NextGen
 
                             TreeViewItem childItem = null;
 
-                            if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
+                            if (fn == null || fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
                             {
                                 childItem = new TreeViewItem();
                                 childItem.Header = f.FeatureTitle;
@@ -285,7 +285,7 @@ namespace IxtaVan.NextGen
                             {
                                 TreeViewItem FeatureTreeViewItem = null;
 
-                                if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
+                                if (fn == null || fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
                                 {
                                     FeatureTreeViewItem = new TreeViewItem();
                                     FeatureTreeViewItem.Header = f.FeatureTitle;
@@ -307,7 +307,7 @@ namespace IxtaVan.NextGen
                         if (childItem == null)
                         {
                             TreeViewItem FeatureTreeViewItem = null;
-                            if (fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
+                            if (fn == null || fn.ContainsFeatureState(FeatureNode.FeatureStates.HiddenInUI) == false)
                             {
                                 FeatureTreeViewItem = new TreeViewItem();
                                 FeatureTreeViewItem.Header = f.FeatureTitle;
