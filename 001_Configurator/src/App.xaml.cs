@@ -274,7 +274,7 @@ namespace Configurator
             }
             else
             {
-                assembly = Assembly.ReflectionOnlyLoad(assemblyPath);
+                assembly = Assembly.ReflectionOnlyLoadFrom(assemblyPath);
             }
 
             string resourceName = assembly.GetName().Name + ".g.resources";
@@ -306,12 +306,12 @@ namespace Configurator
                 }
                 else
                 {
-                    assembly = Assembly.ReflectionOnlyLoad(assemblyName);
+                    assembly = Assembly.ReflectionOnlyLoadFrom(assemblyName);
                 }
                 assemblyName = assembly.GetName().Name;
                 System.Text.StringBuilder URIString = new System.Text.StringBuilder();
                 URIString.Append("/");
-                URIString.Append("Configurator");
+                URIString.Append(assemblyName);
                 URIString.Append(";component/");
                 // The Constants paths begin with "/", which must not double the separator.
                 URIString.Append(baseRDPath.TrimStart('/'));
