@@ -6,14 +6,14 @@ using System.Runtime.Serialization.Formatters.Binary;
 namespace IxtaVan
 {
     /// <summary>
-    /// Accepts only the type name "CreateEntry" and throws for any other name. For that name it
-    /// returns null from BindToType.
+    /// Accepts only the type CreateEntry, which the formatter names with its namespace, and
+    /// throws for any other name. For that name it returns null from BindToType.
     /// </summary>
     public class CreateEntrySerializationBinder : SerializationBinder
     {
         public override Type BindToType(string assemblyName, string typeName)
         {
-            if (typeName == "CreateEntry")
+            if (typeName == typeof(CreateEntry).FullName)
             {
                 return null;
             }
