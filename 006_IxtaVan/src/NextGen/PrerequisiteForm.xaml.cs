@@ -1111,7 +1111,7 @@ namespace IxtaVan.NextGen
             // A file found in the browsed directory makes that directory the caller's current one.
             if (!string.IsNullOrEmpty(props[StateConstants.INSTALLFILESDIRECTORYPATH] as String))
             {
-                strInstallCmdFilePath = Path.Combine(props[StateConstants.INSTALLFILESDIRECTORYPATH] as String, strInstallFileName);
+                strInstallCmdFilePath = GetCorrectPath(props[StateConstants.INSTALLFILESDIRECTORYPATH] as String, strInstallFileName);
                 Trace.WriteLine("Checking whether installcmd file exists or not", TraceEventType.Information.ToString());
                 if (File.Exists(strInstallCmdFilePath))
                 {
@@ -1132,7 +1132,7 @@ namespace IxtaVan.NextGen
                 {
                     currentDirectoryregpath = Path.GetDirectoryName(installFolder);
 
-                    strInstallCmdFilePath = Path.Combine(currentDirectoryregpath, fileName);
+                    strInstallCmdFilePath = GetCorrectPath(currentDirectoryregpath, fileName);
 
                     Trace.WriteLine("Setting the alternate path " + strInstallCmdFilePath, TraceEventType.Information.ToString());
                 }
